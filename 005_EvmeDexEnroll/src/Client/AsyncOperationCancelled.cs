@@ -1,0 +1,7 @@
+namespace EvmeDex.Enroll.Client
+{
+	/// <summary>
+	/// Callback raised when an asynchronous operation is cancelled.
+	/// </summary>
+	public delegate void AsyncOperationCancelled<TResult>(AsyncOperation<TResult> operation);
+}
