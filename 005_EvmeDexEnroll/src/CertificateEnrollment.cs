@@ -161,11 +161,11 @@ namespace EvmeDex.Enroll
             var storeLocation = useLocalMachineStore ? CertificateStore.Location.LocalMachine : CertificateStore.Location.CurrentUser;
             // The root goes into the Root store and the intermediates into the CA store, both at
             // the same location.
-            using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Root, storeLocation, CertificateStore.AccessMode.NoFlag)) {
+            using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Root, storeLocation, CertificateStore.AccessMode.ReadWrite)) {
                 caStore.AddCertificate(rootCaCertificate);
             }
 
-            using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Ca, storeLocation, CertificateStore.AccessMode.NoFlag)) {
+            using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Ca, storeLocation, CertificateStore.AccessMode.ReadWrite)) {
                 foreach (var ca in intermediateCaCertificates) {
                     caStore.AddCertificate(ca);
                 }

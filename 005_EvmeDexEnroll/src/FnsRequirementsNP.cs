@@ -25,7 +25,7 @@ namespace EvmeDex.Enroll
                 if (!req.Satisfied(dn))
                 {
                     // we don't need in attribute value, because it's required to be empty or non-empty.
-                    pr.AddPolicyViolation(this, req, req.DnAttributeId);
+                    pr.AddPolicyViolation(this, req, req.DnAttributeId, null);
                 }
             }
 

@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using EvmeDex.Configuration;
 using EvmeDex.Enroll.Interfaces;
+using JetBrains.Annotations;
 
 namespace EvmeDex.Enroll
 {
@@ -94,11 +95,11 @@ namespace EvmeDex.Enroll
     /// </summary>
     public bool Satisfied(EtpSubjectTraits subjectTraits)
     {
-      if (subjectTraits.SubjectType == SubjectTypes.None)
+      if (subjectTraits.SubjectType == EtpSubjectType.NotSpecified)
         return false;
-      if (subjectTraits.CompetitorType == CompetitorTypes.None)
+      if (subjectTraits.CompetitorType == EtpCompetitorType.NotSpecified)
         return false;
-      if (subjectTraits.Permissions == CertificatePermissions.None)
+      if (subjectTraits.Permissions == EtpPermissions.None)
         return false;
       return true;
     }

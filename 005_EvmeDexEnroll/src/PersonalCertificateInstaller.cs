@@ -50,7 +50,7 @@ namespace EvmeDex.Enroll
       };
       // The machine keyset is used to match the machine store; otherwise the default user keyset
       // is used.
-      var keysetType = useLocalMachineStore ? KeysetType.MachineKeyset : default(KeysetType);
+      var keysetType = useLocalMachineStore ? KeysetType.LocalMachine : default(KeysetType);
       foreach (Csp csp in Csp.RegisteredCsps)
       {
         KeyContainerEnumerator.EnumKeyContainers(csp, keysetType, callback);
@@ -111,7 +111,7 @@ namespace EvmeDex.Enroll
       [NotNull] KeyPair keyPair, bool useLocalMachineStore)
     {
       string knownStoreName = CertificateStore.KnownNames.My;
-      var storeLocation = useLocalMachineStore ? CertificateStore.Location.Machine : CertificateStore.Location.User;
+      var storeLocation = useLocalMachineStore ? CertificateStore.Location.LocalMachine : CertificateStore.Location.CurrentUser;
       // Binding the key pair to the context before adding it to the store lets the store entry
       // refer to the private key.
       using (var certContext = new CertificateContext(certificate))

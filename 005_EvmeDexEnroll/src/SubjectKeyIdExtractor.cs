@@ -16,7 +16,7 @@ namespace EvmeDex.Enroll
                 (SubjectKeyIdentifierCE)certificate.Extensions.Find(SubjectKeyIdentifierCE.OID);
 			if (subjectKeyIdentifier == null)
 				return string.Empty;
-			return subjectKeyIdentifier.ToHexString();
+			return subjectKeyIdentifier.ToHexString(0);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace EvmeDex.Enroll
+namespace EvmeDex.Extensions
 {
   public static class UriExtensions
   {

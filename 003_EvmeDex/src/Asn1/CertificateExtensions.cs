@@ -64,11 +64,11 @@ namespace EvmeDex.Asn1
             }
 
             // Спискок экземпляров наследия.
-            exts_.Capacity = bcExtensions.Count;
+            exts_.Capacity = bcExtensions.GetExtensionOids().Length;
             // OIDs and values are walked in parallel. The loop stops at the shorter sequence, so
             // the pairing relies on both keeping the same order.
             var oid = bcExtensions.ExtensionOids.GetEnumerator();
-            var ext = bcExtensions.Extensions.GetEnumerator();
+            var ext = bcExtensions.GetExtensionOids().Select(bcExtensions.GetExtension).GetEnumerator();
             while (oid.MoveNext() && ext.MoveNext())
             {
                 // Разбор ASN.1 значения.

@@ -90,14 +90,14 @@ namespace EvmeDex.Asn1
                         else if (pid.Value == "1.3.6.1.5.5.7.2.2") // UNOTICE
                         {
                             UserNotice un = UserNotice.GetInstance(pqi.Qualifier);
-                            if (un.NoticeReference != null)
+                            if (un.NoticeRef != null)
                             {
                                 builder.Append("Ссылки: ");
                                 // Notice numbers follow the organization name as a bracketed list,
                                 // e.g. "Org[1,2];".
-                                builder.Append(un.NoticeReference.Organization.GetString());
+                                builder.Append(un.NoticeRef.Organization.GetString());
                                 builder.Append("[");
-                                Asn1Sequence nos = un.NoticeReference.NoticeNumbers;
+                                Asn1Sequence nos = new DerSequence(un.NoticeRef.GetNoticeNumbers());
                                 for (int k = 0; k != nos.Count; k++)
                                 {
                                     if (k != 0)

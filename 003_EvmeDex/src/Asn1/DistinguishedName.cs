@@ -183,8 +183,8 @@ namespace EvmeDex.Asn1
         internal DistinguishedName(X509Name bcName) :
             this()
         {
-            var dnAttrOids = bcName.GetOids();
-            var dnAttrValues = bcName.GetValues();
+            var dnAttrOids = bcName.GetOidList();
+            var dnAttrValues = bcName.GetValueList();
             for (var i = 0; i < dnAttrOids.Count; ++i)
                 dnAttrs_.Add(new KeyValuePair<Oid, string>(Oid.GetInstance(dnAttrOids[i]), (string)dnAttrValues[i]));
         }

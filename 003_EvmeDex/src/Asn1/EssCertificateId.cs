@@ -52,7 +52,7 @@ namespace EvmeDex.Asn1
 			var certificateHash = Hasher.ComputeHash(certificate.DerEncoding, KnownCryptoAlgorithms.Sha1Hash);
 			// The issuer is stored as a directoryName GeneralName. CertificateIssuer relies on
 			// this when it reads the first name back as DirectoryNameGN.
-			var generalNames = new GeneralNames(new Org.BouncyCastle.Asn1.X509.GeneralName(certificate.Raw.Issuer));
+			var generalNames = new Org.BouncyCastle.Asn1.X509.GeneralNames(new Org.BouncyCastle.Asn1.X509.GeneralName(certificate.Raw.Issuer));
 			var issuerSerial = new IssuerSerial(generalNames, certificate.Raw.SerialNumber);
 			this.Raw = new EssCertID(certificateHash, issuerSerial);
 		}

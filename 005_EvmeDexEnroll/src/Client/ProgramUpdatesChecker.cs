@@ -6,6 +6,7 @@ namespace EvmeDex.Enroll.Client
 	using System.Xml;
 
 	using log4net;
+	using EvmeDex.Extensions;
 
 	public class ProgramUpdatesChecker
 		: IProgramUpdatesChecker

@@ -13,7 +13,7 @@ namespace EvmeDex.Enroll.Interfaces {
     /// <summary>
     /// Возвращает или задает альтернативное имя субъекта.
     /// </summary>
-    public Tuple<Oid, string>[] AlternativeNames { get; set; }
+    public Tuple<System.Security.Cryptography.Oid, string>[] AlternativeNames { get; set; }
 
     /// <summary>
     /// Возвращает или задает код шаблона сертификата.

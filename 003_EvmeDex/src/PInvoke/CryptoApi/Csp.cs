@@ -10,6 +10,24 @@ namespace EvmeDex.PInvoke.CryptoApi
     public class Csp
     {
         /// <summary>
+        /// Параметр ключа: сертификат, хранимый вместе с ключом.
+        /// </summary>
+        internal const int KP_CERTIFICATE = 26;
+
+        /// <summary>
+        /// Флаги CryptGenKey: экспортируемый ключ, защита пользователем, архивируемый ключ.
+        /// </summary>
+        internal const int CRYPT_EXPORTABLE = 0x00000001;
+        internal const int CRYPT_USER_PROTECTED = 0x00000002;
+        internal const int CRYPT_ARCHIVABLE = 0x00004000;
+
+        /// <summary>
+        /// Типы ключа поиска CryptFindOIDInfo: по строке OID и по ALG_ID.
+        /// </summary>
+        internal const int CRYPT_OID_INFO_OID_KEY = 1;
+        internal const int CRYPT_OID_INFO_ALGID_KEY = 3;
+
+        /// <summary>
         /// Microsoft Base Cryptographic Provider v1.0.
         /// </summary>
         public static readonly Csp MicrosoftBase;

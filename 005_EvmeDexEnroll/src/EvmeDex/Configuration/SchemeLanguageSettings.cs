@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using JetBrains.Annotations;
 
 namespace EvmeDex.Configuration
 {

@@ -1,0 +1,25 @@
+using Org.BouncyCastle.Asn1;
+
+namespace EvmeDex.Asn1
+{
+    /// <summary>
+    /// Идентификатор участника взаимодействия в рамках направления Rtn
+    /// </summary>
+    public class KonturExternRtnIdOGN : StringOGN
+    {
+        /// <summary>
+        /// OID for this other name; decoding and encoding come from StringOGN with this identifier.
+        /// </summary>
+        public static readonly Oid OID = new Oid("1.2.643.3.7.1.1.7.1");
+
+        internal KonturExternRtnIdOGN(Org.BouncyCastle.Asn1.X509.GeneralName bcName) :
+            base(bcName)
+        {
+        }
+
+        public KonturExternRtnIdOGN(string id) :
+            base(OID, id)
+        {
+        }
+    }
+}
