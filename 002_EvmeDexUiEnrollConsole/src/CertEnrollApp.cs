@@ -15,6 +15,8 @@ using EvmeDex.Helpers;
 using EvmeDex.Ui;
 using EvmeDex.Ui.Enroll.V3;
 
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "EvmeDex.log4net", Watch = true)]
+
 namespace EvmeDex.Ui.Enroll.Console
 {
     /// <summary>
@@ -106,17 +108,17 @@ namespace EvmeDex.Ui.Enroll.Console
                             GetHideVersionNumberFlag(),
                             GetDisableProlongationModeFlag());
                         break;
-                    case CertReqMode.V3OfflineOnly:
+                    case CertReqMode.OfflineV3:
                         form = new CertificateEnrollmentOfflineWizardForm(
                             helpProvider, 
                             settingsEditor, 
                             GetGatewayProxyFactory(), 
                             GetHideVersionNumberFlag());
                         break;
-                    case CertReqMode.V2Client:
+                    case CertReqMode.KeClient:
                         form = new ClientCRWF(helpProvider, settingsEditor, GetGatewayProxyFactory(), GetHideVersionNumberFlag());
                         break;
-                    case CertReqMode.V2GovAgency:
+                    case CertReqMode.KeGovAgency:
                         form = new GovAgencyCRWF(helpProvider, settingsEditor, GetGatewayProxyFactory(), GetHideVersionNumberFlag());
                         break;
                     default:

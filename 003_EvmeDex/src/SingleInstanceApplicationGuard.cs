@@ -36,9 +36,15 @@ namespace EvmeDex {
         /// </summary>
         public static Mutex LaunchGuard() {
             var windowsIdentity = WindowsIdentity.GetCurrent();
-            var sid = windowsIdentity != null
-                ? windowsIdentity.User.Value
-                : "unknown";
+            string sid;
+            try {
+                sid = windowsIdentity != null
+                    ? windowsIdentity.User.Value
+                    : "unknown";
+            } catch (NotImplementedException) {
+                // Mono has no SIDs (and shares no Local\ mutexes between processes).
+                sid = "unknown";
+            }
             // The Local\ prefix limits the mutex to this session. Adding the user SID and the
             // assembly full name lets different users and different builds run side by side.
             var appName = string.Format(@"Local\{0}-{1}", sid, Assembly.GetEntryAssembly().FullName);

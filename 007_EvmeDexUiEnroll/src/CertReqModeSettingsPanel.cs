@@ -31,15 +31,15 @@ namespace EvmeDex.Ui.Enroll
 
 		private void SetupModeSelectionRadioButtons()
 		{
-			SetupCertReqModeRadioButton(CertReqMode.OriginalRfc2511, "Стандартный");
-			SetupCertReqModeRadioButton(CertReqMode.OnlineForTelnoVikUsers, "Специальный для абонентов системы «Сфера-Отчет» (Офлайн)");
-			SetupCertReqModeRadioButton(CertReqMode.OnlineForControlAgencies, "Специальный для сотрудников контролирующих органов (Офлайн)");
-			SetupCertReqModeRadioButton(CertReqMode.OnlineForOthers, "Специальный для пользователей других информационных систем (Офлайн)");
-			SetupCertReqModeRadioButton(CertReqMode.OnlineForGosTorg, "Специальный для госторгов (Офлайн)");
+			SetupCertReqModeRadioButton(CertReqMode.Universal, "Стандартный");
+			SetupCertReqModeRadioButton(CertReqMode.KeClient, "Специальный для абонентов системы «Сфера-Отчет» (Офлайн)");
+			SetupCertReqModeRadioButton(CertReqMode.KeGovAgency, "Специальный для сотрудников контролирующих органов (Офлайн)");
+			SetupCertReqModeRadioButton(CertReqMode.V3, "Специальный для пользователей других информационных систем (Офлайн)");
+			SetupCertReqModeRadioButton(CertReqMode.OfflineV3, "Специальный для госторгов (Офлайн)");
 
 			// Checking a button here sets rbChecked_ through the handler, so the Settings getter
 			// always has a mode.
-			rbModes_[CertReqMode.OriginalRfc2511].Checked = true;
+			rbModes_[CertReqMode.Universal].Checked = true;
 		}
 
 		private void SetupCertReqModeRadioButton(CertReqMode certReqMode, string text)
@@ -86,7 +86,7 @@ namespace EvmeDex.Ui.Enroll
 				RadioButtonWithHint rbMode;
 				if (!rbModes_.TryGetValue(certReqMode, out rbMode))
 				{
-					rbMode = rbModes_[CertReqMode.OriginalRfc2511];
+					rbMode = rbModes_[CertReqMode.Universal];
 				}
 				rbMode.Checked = true;
 			}

@@ -38,16 +38,16 @@ namespace EvmeDex.Ui.Enroll
                 {
                     new SubjectSignatureQualificationWP.ChoiceItem("Руководитель",
                         "Владелец сертификата является руководителем организации и не является главным\r\nбухгалтером.",
-                        SubjectSignatureQualification.Ceo),
+                        SubjectSignatureQualification.Executive),
                     new SubjectSignatureQualificationWP.ChoiceItem("Руководитель и главный бухгалтер",
                         "Владелец сертификата одновременно является руководителем и главным бухгалтером\r\nорганизации.",
-                        SubjectSignatureQualification.CeoChiefAccountant),
+                        SubjectSignatureQualification.ExecutiveAndChiefAccountant),
                     new SubjectSignatureQualificationWP.ChoiceItem("Главный бухгалтер",
                         "Владелец сертификата является главным бухгалтером организации.",
                         SubjectSignatureQualification.ChiefAccountant),
                     new SubjectSignatureQualificationWP.ChoiceItem("Другое должностное лицо",
                         "Владелец сертификата не является ни руководителем, ни главным бухгалтером.",
-                        SubjectSignatureQualification.OtherJuridicalPersonEmployee)
+                        SubjectSignatureQualification.ResponsibleExecutor)
                 });
 
         private readonly SubjectSignatureQualificationWP wpssqSoleProprietor_ =
@@ -56,10 +56,10 @@ namespace EvmeDex.Ui.Enroll
                 {
                     new SubjectSignatureQualificationWP.ChoiceItem("Индивидуальный предприниматель",
                         "Владелец сертификата является индивидуальным предпринимателем.",
-                        SubjectSignatureQualification.EntrepreneurWithoutJuridicalPersonStatus),
+                        SubjectSignatureQualification.SoleProprietor),
                     new SubjectSignatureQualificationWP.ChoiceItem("Наемный сотрудник",
                         "Владелец сертификата не является индивидуальным предпринимателем.",
-                        SubjectSignatureQualification.OtherJuridicalPersonEmployee)
+                        SubjectSignatureQualification.ResponsibleExecutor)
                 });
 
         public ClientCRW([NotNull] HelpProvider helpProvider, [NotNull] ISettingsEditor settingsEditor)

@@ -18,10 +18,10 @@ using EvmeDex.Enroll.Interfaces;
 using EvmeDex.PInvoke;
 using EvmeDex.PInvoke.CryptoApi;
 using EvmeDex.Ui.Resources;
-using Wizardry = CristiPotlog.Wizardry;
 
 namespace EvmeDex.Ui.Enroll
 {
+	using Wizardry = EvmeDex.Ui.Enroll.ClassicWizardry;
 	public class CreateRequestWizardForm : Form
 	{
 		private static readonly ILog Log = LogManager.GetLogger(typeof (CreateRequestWizardForm));
@@ -128,13 +128,7 @@ namespace EvmeDex.Ui.Enroll
 
 					dgcRegion_.Items.Add(attrValue);
 
-					using (StringReader reader = new StringReader(TextResources.Regions))
-					{
-						String region;
-
-						while ((region = reader.ReadLine()) != null)
-							dgcRegion_.Items.Add(region);
-					}
+					RegionComboBox.AddRegions(dgcRegion_.Items);
 
 					dgcRegion_.Value = dgcRegion_.Items[0];
 
@@ -236,12 +230,12 @@ namespace EvmeDex.Ui.Enroll
 		{
 			ArrayList combo = new ArrayList(6)
 			{
-				new KeyValuePair<String, SubjectSignatureQualification>("Не указана", SubjectSignatureQualification.NotSpecified),
-				new KeyValuePair<String, SubjectSignatureQualification>("Руководитель", SubjectSignatureQualification.Ceo),
-				new KeyValuePair<String, SubjectSignatureQualification>("Руководитель и главный бухгалтер", SubjectSignatureQualification.CeoAndChiefAccountant),
+				new KeyValuePair<String, SubjectSignatureQualification>("Не указана", SubjectSignatureQualification.None),
+				new KeyValuePair<String, SubjectSignatureQualification>("Руководитель", SubjectSignatureQualification.Executive),
+				new KeyValuePair<String, SubjectSignatureQualification>("Руководитель и главный бухгалтер", SubjectSignatureQualification.ExecutiveAndChiefAccountant),
 				new KeyValuePair<String, SubjectSignatureQualification>("Главный бухгалтер", SubjectSignatureQualification.ChiefAccountant),
-				new KeyValuePair<String, SubjectSignatureQualification>("Индивидуальный предприниматель", SubjectSignatureQualification.IndividualEntrepreneur),
-				new KeyValuePair<String, SubjectSignatureQualification>("Другое должностное лицо / Наемный сотрудник", SubjectSignatureQualification.Other),
+				new KeyValuePair<String, SubjectSignatureQualification>("Индивидуальный предприниматель", SubjectSignatureQualification.SoleProprietor),
+				new KeyValuePair<String, SubjectSignatureQualification>("Другое должностное лицо / Наемный сотрудник", SubjectSignatureQualification.ResponsibleExecutor),
 			};
 
 			cmbxSignatureQualification.DataSource = combo;
@@ -279,9 +273,9 @@ namespace EvmeDex.Ui.Enroll
 
 		private void wizRequestGenerator_BeforeSwitchPages(Object sender, Wizardry.Wizard.BeforeSwitchPagesEventArgs e)
 		{
-			Wizardry.WizardPage oldPage = wizRequestGenerator.Pages[e.OldIndex];
+			var oldPage = wizRequestGenerator.Pages[e.OldIndex];
 
-			Wizardry.WizardPage newPage = wizRequestGenerator.Pages[e.NewIndex];
+			var newPage = wizRequestGenerator.Pages[e.NewIndex];
 
 			// Renewal data is loaded only when leaving the start page, so the file is read again
 			// every time the user passes forward from there.
@@ -479,7 +473,7 @@ namespace EvmeDex.Ui.Enroll
 
 		private void wizRequestGenerator_AfterSwitchPages(Object sender, Wizardry.Wizard.AfterSwitchPagesEventArgs e)
 		{
-			Wizardry.WizardPage page = wizRequestGenerator.Pages[e.NewIndex];
+			var page = wizRequestGenerator.Pages[e.NewIndex];
 
 			// Page changes do not raise CheckedChanged, so the Next state for this page is
 			// recomputed by hand.
@@ -830,7 +824,7 @@ namespace EvmeDex.Ui.Enroll
 			StringBuilder summary = new StringBuilder();
 			
 			summary.Append("Владелец сертификата: ");
-			summary.Append(dn_.ToDirectoryString(DistinguishedName.RepresentationStyle.Token));
+			summary.Append(dn_.ToDirectoryString(DistinguishedName.RepresentationStyle.Default));
 			summary.Append(Environment.NewLine);
 
 			if (!tbxPspData.Text.Equals(String.Empty))
@@ -921,13 +915,13 @@ namespace EvmeDex.Ui.Enroll
 
 			// NotSpecified is returned without any extra flags. Every other choice gets the
 			// Employee flag, plus the representative flag when that box is checked.
-			if (qualificationOption == SubjectSignatureQualification.NotSpecified)
+			if (qualificationOption == SubjectSignatureQualification.None)
 				return qualificationOption;
 
 			if (cbxAuthorizedRepresentative.Checked)
-				qualificationOption |= SubjectSignatureQualification.RepresentedByTaxAccountant;
+				qualificationOption |= SubjectSignatureQualification.AuthorizedRepresentative;
 
-			qualificationOption |= SubjectSignatureQualification.Employee;
+			qualificationOption |= SubjectSignatureQualification.ResponsibleExecutor;
 
 			return qualificationOption;
 		}

@@ -16,7 +16,7 @@ namespace EvmeDex.Ui.Enroll
 		private string formFullname_;
 
 		public FinalWP(bool centerContentVertically, string[] lblTexts)
-			: base(centerContentVertically ? BodyContentStyle.Centered : BodyContentStyle.Adjusted)
+			: base(centerContentVertically ? BodyContentStyle.CenteredVertically : BodyContentStyle.Filled)
 		{
 			this.lblTexts_ = lblTexts;
 

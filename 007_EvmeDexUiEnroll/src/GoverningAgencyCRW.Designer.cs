@@ -18,7 +18,7 @@ namespace EvmeDex.Ui.Enroll
 		private readonly KeRtnDCWP wpdcKeRtn_ = new KeRtnDCWP();
 		private readonly KeMonitoringDCWP wpdcKeMonitoring_ = new KeMonitoringDCWP();
 
-		public GoverningAgencyCRW([NotNull] HelpProvider helpProvider, [NotNull] ISettingsEditor settingsEditor)
+		public GoverningAgencyCRW([NotNull] Ui.HelpProvider helpProvider, [NotNull] ISettingsEditor settingsEditor)
 			: base(helpProvider, settingsEditor)
 		{
 			this.wpReneweeSelection_ = new ReneweeSelectionWP("Мастер поможет вам создать запрос на сертификат, необходимый для приема отчетности через интернет (Отчет-Онлайн).");

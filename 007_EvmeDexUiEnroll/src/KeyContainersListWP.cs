@@ -9,7 +9,7 @@ namespace EvmeDex.Ui.Enroll
 	{
 		const string defaultTitle_ = "Установка сертификатов";
 
-		public KeyContainersListWP() : base(BodyContentStyle.Form)
+		public KeyContainersListWP() : base(BodyContentStyle.Filled)
 		{
 			const int pad = 10;
 			SuspendLayout();

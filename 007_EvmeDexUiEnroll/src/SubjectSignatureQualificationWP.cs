@@ -14,7 +14,7 @@ namespace EvmeDex.Ui.Enroll
 		private readonly PaddedLabel lblIntro_;
 		private RadioButton selectedQualificationChoice_;
 
-		public SubjectSignatureQualificationWP(params ChoiceItem[] signatureQualificationChoices) : base(BodyContentStyle.Form)
+		public SubjectSignatureQualificationWP(params ChoiceItem[] signatureQualificationChoices) : base(BodyContentStyle.Filled)
 		{
 			SuspendLayout();
 
@@ -78,7 +78,7 @@ namespace EvmeDex.Ui.Enroll
 				}
 			}
 
-			cbxAuthorizedRepresentative_.Checked = ((signatureQualification & SubjectSignatureQualification.HasAuthorizedRepresentative) != 0);
+			cbxAuthorizedRepresentative_.Checked = ((signatureQualification & SubjectSignatureQualification.AuthorizedRepresentative) != 0);
 		}
 
 		public void Personilize(CertificateRequestData certRequestData)
@@ -96,7 +96,7 @@ namespace EvmeDex.Ui.Enroll
 
 		private void UpdateSubjectSignatureQualification()
 		{
-			SubjectSignatureQualification = SubjectSignatureQualification.Mask;
+			SubjectSignatureQualification = SubjectSignatureQualification.ResponsibleExecutor;
 
 			if (selectedQualificationChoice_ != null)
 			{
@@ -105,7 +105,7 @@ namespace EvmeDex.Ui.Enroll
 
 			if (cbxAuthorizedRepresentative_.Checked)
 			{
-				SubjectSignatureQualification |= SubjectSignatureQualification.HasAuthorizedRepresentative;
+				SubjectSignatureQualification |= SubjectSignatureQualification.AuthorizedRepresentative;
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace EvmeDex.Ui.Enroll
 		}
 
 
-		public override void OnBeforeSwitchPages(Wizard.BeforeSwitchPagesEventArgs e)
+		public override void OnBeforeSwitchPages(Wizardry.Wizard.BeforeSwitchPagesEventArgs e)
 		{
 			enrollmentData_ = new EvmeDex.Enroll.Interfaces.CertificateRequestData
 			{

@@ -1008,6 +1008,80 @@ private static void FocusFirstTabIndex(Control container)
 /// </summary>
 private readonly WizardPagesCollection pages_;
 
+/// <summary>
+/// Типизированная коллекция страниц мастера. Добавленная страница получает мастера
+/// владельцем и становится текущей; удаленная страница теряет владельца.
+/// </summary>
+public class WizardPagesCollection : System.Collections.CollectionBase
+{
+	private readonly Wizard owner_;
+
+	internal WizardPagesCollection(Wizard owner)
+	{
+		this.owner_ = owner;
+	}
+
+	public WizardPage this[int index]
+	{
+		get { return (WizardPage)this.List[index]; }
+	}
+
+	public int Add(WizardPage page)
+	{
+		return this.List.Add(page);
+	}
+
+	public void AddRange(WizardPage[] pages)
+	{
+		foreach (WizardPage page in pages)
+		{
+			this.Add(page);
+		}
+	}
+
+	public int IndexOf(WizardPage page)
+	{
+		return this.List.IndexOf(page);
+	}
+
+	public bool Contains(WizardPage page)
+	{
+		return this.List.Contains(page);
+	}
+
+	public void Insert(int index, WizardPage page)
+	{
+		this.List.Insert(index, page);
+	}
+
+	public void Remove(WizardPage page)
+	{
+		this.List.Remove(page);
+	}
+
+	protected override void OnInsertComplete(int index, object value)
+	{
+		base.OnInsertComplete(index, value);
+		((WizardPage)value).Owner = this.owner_;
+		this.owner_.SelectedIndex = index;
+	}
+
+	protected override void OnRemoveComplete(int index, object value)
+	{
+		base.OnRemoveComplete(index, value);
+		var page = (WizardPage)value;
+
+		// Вместо удаленной текущей страницы становится текущей страница на ее месте
+		// или последняя.
+		if (this.owner_.SelectedPage == page)
+		{
+			this.owner_.SelectedIndex = index < this.Count ? index : this.Count - 1;
+		}
+
+		page.Owner = null;
+	}
+}
+
 #endregion Класс WizardPagesCollection
 
 #region Классы аргументов событий

@@ -65,7 +65,7 @@ namespace EvmeDex.Ui.Enroll.V3
         private readonly StretchedTableLayoutPanel pnlDynamic_;
 
         public EnrollmentWP()
-            : base(StandardWizardPage.BodyContentStyle.DockFill)
+            : base(StandardWizardPage.BodyContentStyle.Filled)
         {
             Title = "Запрос на получение сертификата";
             var mainLayoutPanel = new StretchedTableLayoutPanel(1, 2) { Parent = PageBodyPanel, Padding = new Padding(10) };
@@ -544,11 +544,11 @@ namespace EvmeDex.Ui.Enroll.V3
             RequestFormActionPanel rfap;
             switch (fc.RequestForm.FormState)
             {
-                case RequestFormState.WaitForRequest:
+                case RequestFormState.New:
                     rfap = new GenerateRequestRFAP(fc);
                     rfap.ActionInitiated += GenerateAndPostCaRequestAsync;
                     break;
-                case RequestFormState.WaitForCertificate:
+                case RequestFormState.Pending:
                     // The save button appears only if this page posted the request.
                     // SaveCertificateRequestForm depends on this when it reads the cache.
                     rfap = new WaitResponseRFAP(fc, postedCaRequests_.FindCaRequest(fc.RequestForm.FormId) != null);

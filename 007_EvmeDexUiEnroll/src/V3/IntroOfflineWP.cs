@@ -18,7 +18,7 @@ namespace EvmeDex.Ui.Enroll.V3
 	/// </summary>
 	internal class IntroOfflineWP : StandardWizardPage
 	{
-		public IntroOfflineWP() : base(BodyContentStyle.Expanded)
+		public IntroOfflineWP() : base(BodyContentStyle.Filled)
 		{
 			SuspendLayout();
 

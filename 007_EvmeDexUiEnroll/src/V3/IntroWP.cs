@@ -9,7 +9,7 @@ namespace EvmeDex.Ui.Enroll.V3
 	{
 		const string videoGuideUrl_ = "http://www.vendor.example/files/picfiles/present_EvmeDex-OnlineClient.zip";
 
-		public IntroWP([NotNull] IGatewayProxyFactory gatewayProxyFactory) : base(BodyContentStyle.Form)
+		public IntroWP([NotNull] IGatewayProxyFactory gatewayProxyFactory) : base(BodyContentStyle.Filled)
 		{
 			SuspendLayout();
 

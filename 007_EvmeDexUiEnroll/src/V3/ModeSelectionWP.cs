@@ -8,7 +8,7 @@ namespace EvmeDex.Ui.Enroll.V3
 	internal class ModeSelectionWP : StandardWizardPage
 	{
 		public ModeSelectionWP()
-			: base(BodyContentStyle.StretchedTableLayoutPanel)
+			: base(BodyContentStyle.Filled)
 		{
 			SuspendLayout();
 			

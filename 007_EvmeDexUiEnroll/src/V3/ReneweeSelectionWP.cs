@@ -24,7 +24,7 @@ namespace EvmeDex.Ui.Enroll.V3
 		private string tokenId_;
 
 		public ReneweeSelectionWP()
-			: base(BodyContentStyle.StretchedTableLayoutPanel)
+			: base(BodyContentStyle.Filled)
 		{
 			SuspendLayout();
 

@@ -38,7 +38,7 @@ namespace EvmeDex.Ui.Enroll.V3
 			{
 				Parent = tlpMain,
 				Margin = new Padding(0, 8, 0, 0),
-				Visible = requestForm.FormState == RequestFormState.Certified,
+				Visible = requestForm.FormState == RequestFormState.New,
 			};
 
 			var tlpButtons = new FlowLayoutPanel
@@ -57,7 +57,7 @@ namespace EvmeDex.Ui.Enroll.V3
 					Margin = new Padding(0, 0, 4, 0),
 					DialogResult = DialogResult.OK,
 					Text = "Сохранить",
-					Visible = requestForm.FormState == RequestFormState.Certified,
+					Visible = requestForm.FormState == RequestFormState.New,
 				};
 				AcceptButton = btnSave;
 				ActiveControl = btnSave;

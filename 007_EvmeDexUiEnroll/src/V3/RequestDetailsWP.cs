@@ -11,7 +11,7 @@ namespace EvmeDex.Ui.Enroll.V3
 {
 	public class RequestDetailsWP : StandardWizardPage
 	{
-		public RequestDetailsWP() : base(BodyContentStyle.Expanded)
+		public RequestDetailsWP() : base(BodyContentStyle.Filled)
 		{
 			Title = "Реквизиты запроса";
 		}
@@ -37,7 +37,7 @@ namespace EvmeDex.Ui.Enroll.V3
 			pnlSecretPhrase_ = new SecretPhrasePanel
 			{
 				Margin = new Padding(0, 8, 0, 0),
-				Visible = requestForm.FormState == RequestFormState.NotRegistered
+				Visible = requestForm.FormState == RequestFormState.New
 			};
 			((TableLayoutPanel)pc).Controls.Add(pnlSecretPhrase_, 0, 2);
 		}

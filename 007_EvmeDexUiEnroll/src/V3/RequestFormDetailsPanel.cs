@@ -35,7 +35,7 @@ namespace EvmeDex.Ui.Enroll.V3
 				Controls.Add(new CaptionLabel(formDetails[row].Value ?? string.Empty, new Padding(8, 2, 0, 0)), 1, row);
 			}
 
-			if (requestForm.SubjectSignatureQualification != SubjectSignatureQualification.Unspecified)
+			if (requestForm.SubjectSignatureQualification != SubjectSignatureQualification.None)
 			{
 				string sigType = SubjectSignatureQualificationTranscripter.Transcript(requestForm.SubjectSignatureQualification);
 				Controls.Add(new CaptionLabel("Квалификация подписи\r\nвладельца сертификата:", new Padding(0, 6, 0, 2)), 0, row);

@@ -20,7 +20,7 @@ namespace EvmeDex.Ui.Enroll.V3
 
         public string SelectedTokenId { get; private set; }
 
-        public TokenSelectionWP() : base(BodyContentStyle.Normal)
+        public TokenSelectionWP() : base(BodyContentStyle.Default)
         {
             SuspendLayout();
 
