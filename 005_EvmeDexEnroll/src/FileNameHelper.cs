@@ -20,7 +20,7 @@ namespace EvmeDex.Enroll
         public static string GetCodeBaseDirectoryName([NotNull] Assembly assembly)
         {
             // This strips only a "file:\" prefix from the directory of the code base URI.
-            return Path.GetDirectoryName(assembly.CodeBase).Replace(@"file:\", string.Empty);
+            return Path.GetDirectoryName(assembly.CodeBase).Replace(@"file:\", string.Empty).Replace("file:", string.Empty);
         }
 
         public static string GetUniqueFilename(string filenameHint, DirectoryInfo targetDir)

@@ -254,7 +254,7 @@ static ckey_t *key_new(prov_t *p, DWORD spec, DWORD algid, const char *oid)
     if (!k) return NULL;
     k->magic = KEY_MAGIC;
     k->prov = p;
-    __atomic_add_fetch(&p->refs, 1, __ATOMIC_SEQ_CST);
+    if (p) __atomic_add_fetch(&p->refs, 1, __ATOMIC_SEQ_CST);
     k->spec = spec;
     k->algid = algid;
     snprintf(k->oid, sizeof k->oid, "%s", oid);
@@ -265,7 +265,7 @@ static void key_free(ckey_t *k)
 {
     gcry_sexp_release(k->priv);
     k->magic = 0;
-    prov_unref(k->prov);
+    if (k->prov) prov_unref(k->prov);
     free(k);
 }
 
@@ -619,7 +619,9 @@ static BOOL sign_with(prov_t *p, DWORD spec, const BYTE *h, BYTE *pb, DWORD *ple
         for (int i = 0; i < 64; i++) pb[i] = sig[63 - i];
         *plen = 64;
     }
+    int err = errno;
     key_free(k);
+    errno = err;
     return ok;
 }
 
@@ -760,9 +762,7 @@ CAPI_EXPORT BOOL CryptVerifyCertificateSignature(HCRYPTPROV hProv, DWORD enc, co
     if (strcmp(oid, OID_GOST3411_2001)) return capi_fail(NTE_BAD_ALGID);
     if (slen != 65 || sv[0] != 0) return capi_fail(NTE_BAD_SIGNATURE);
     gcry_init();
-    prov_t tmp = { .magic = PROV_MAGIC, .refs = 2, .verify = 1 };
-    prov_t *p = as_prov(hProv) ? as_prov(hProv) : &tmp;
-    ckey_t *k = import_info(p, pPublicKey, 0);
+    ckey_t *k = import_info(as_prov(hProv), pPublicKey, 0);
     if (!k) return FALSE;
     BYTE h[32];
     gost_hash(tbs, (size_t) (tv + tlen - tbs), h);

@@ -5,8 +5,8 @@
  *
  * The "System" stores are the folders Mono's X509Store uses, so both views see the same
  * certificates (Mono names the Root store "Trust"):
- *   current user   $CAPI_STUB_STORES_DIR, default ${XDG_CONFIG_HOME:-$HOME/.config}/.mono/certs
- *   local machine  $CAPI_STUB_MACHINE_STORES_DIR, default /usr/share/.mono/certs
+ *   current user   ${XDG_CONFIG_HOME:-$HOME/.config}/.mono/certs
+ *   local machine  /usr/share/.mono/certs, or $CAPI_STUB_MACHINE_STORES_DIR (X509Store won't see that)
  *     <Store>/ski-<SKI><serial, reversed>.cer or tbp-<TBS hash>.cer    DER, named as Mono does
  * Under capi_dir() ($CAPI_STUB_DIR, default ~/.capi-stub):
  *   props/<CurrentUser|LocalMachine>/<Store>/<sha1>.keyprov   key binding of a store entry
@@ -233,16 +233,17 @@ CAPI_EXPORT CERT_CONTEXT *CertCreateCertificateContext(DWORD enc, const BYTE *pb
 
 /* ---- key binding (CERT_KEY_PROV_INFO) ---- */
 
-static CRYPT_KEY_PROV_INFO *kp_make(const WCHAR *container, const WCHAR *prov, DWORD type, DWORD flags, DWORD spec)
+/* Copy of a key binding in one block with its strings (no provider parameters); NULL for NULL. */
+static CRYPT_KEY_PROV_INFO *kp_copy(const CRYPT_KEY_PROV_INFO *s)
 {
-    size_t a = wlen(container) + 1, b = wlen(prov) + 1;
-    CRYPT_KEY_PROV_INFO *k = calloc(1, sizeof *k + (a + b) * sizeof(WCHAR));
+    size_t a = s ? wlen(s->pwszContainerName) + 1 : 0, b = s ? wlen(s->pwszProvName) + 1 : 0;
+    CRYPT_KEY_PROV_INFO *k = s ? calloc(1, sizeof *k + (a + b) * sizeof(WCHAR)) : NULL;
     if (!k) return NULL;
     k->pwszContainerName = (WCHAR *) (k + 1);
     k->pwszProvName = k->pwszContainerName + a;
-    if (container) memcpy(k->pwszContainerName, container, a * sizeof(WCHAR));
-    if (prov) memcpy(k->pwszProvName, prov, b * sizeof(WCHAR));
-    k->dwProvType = type; k->dwFlags = flags; k->dwKeySpec = spec;
+    if (s->pwszContainerName) memcpy(k->pwszContainerName, s->pwszContainerName, a * sizeof(WCHAR));
+    if (s->pwszProvName) memcpy(k->pwszProvName, s->pwszProvName, b * sizeof(WCHAR));
+    k->dwProvType = s->dwProvType; k->dwFlags = s->dwFlags; k->dwKeySpec = s->dwKeySpec;
     return k;
 }
 
@@ -270,7 +271,8 @@ static void kp_load(CTX *x)
     WCHAR wc[1024], wp[1024];
     utf8_to_utf16(cont, wc, 1024);
     utf8_to_utf16(prov, wp, 1024);
-    x->kp = kp_make(wc, wp, v[0], v[1], v[2]);
+    CRYPT_KEY_PROV_INFO k = { wc, wp, v[0], v[1], 0, NULL, v[2] };
+    x->kp = kp_copy(&k);
 }
 
 /* Writes (or with no binding removes) the sidecar of a store context; 0 on success. */
@@ -291,7 +293,7 @@ CAPI_EXPORT BOOL CertSetCertificateContextProperty(CERT_CONTEXT *c, DWORD prop, 
     CTX *x = (CTX *) c;
     (void) flags;
     if (!x || prop != KEY_PROV_INFO_PROP) return capi_fail(E_INVALIDARG);
-    CRYPT_KEY_PROV_INFO *nk = k ? kp_make(k->pwszContainerName, k->pwszProvName, k->dwProvType, k->dwFlags, k->dwKeySpec) : NULL;
+    CRYPT_KEY_PROV_INFO *nk = kp_copy(k);                  /* NULL data removes the binding */
     if (k && !nk) return capi_fail(ERROR_NOT_ENOUGH_MEMORY);
     free(x->kp);
     x->kp = nk;
@@ -334,9 +336,8 @@ static const char *const predefined[] = { "My", "Root", "Trust", "CA", "TrustedP
 static const char *location_root(DWORD loc, char *out, size_t cap)
 {
     const char *d, *x = getenv("XDG_CONFIG_HOME"), *home = getenv("HOME");
-    if (loc == LOC_CURRENT_USER) {
-        if ((d = getenv("CAPI_STUB_STORES_DIR")) && *d) snprintf(out, cap, "%s", d);
-        else if (x && *x == '/') snprintf(out, cap, "%s/.mono/certs", x);
+    if (loc == LOC_CURRENT_USER) {                          /* Mono's ApplicationData */
+        if (x && *x == '/') snprintf(out, cap, "%s/.mono/certs", x);
         else snprintf(out, cap, "%s/.config/.mono/certs", home && *home ? home : "/tmp");
     } else if (loc == LOC_LOCAL_MACHINE) {
         snprintf(out, cap, "%s", (d = getenv("CAPI_STUB_MACHINE_STORES_DIR")) && *d ? d : "/usr/share/.mono/certs");
@@ -363,7 +364,10 @@ static void remove_tree(const char *dir)
     struct dirent *de;
     char p[4400];
     while (d && (de = readdir(d)))
-        if (strcmp(de->d_name, ".") && strcmp(de->d_name, "..")) { snprintf(p, sizeof p, "%s/%s", dir, de->d_name); unlink(p); }
+        if (strcmp(de->d_name, ".") && strcmp(de->d_name, "..")) {
+            snprintf(p, sizeof p, "%s/%s", dir, de->d_name);
+            unlink(p);
+        }
     if (d) closedir(d);
     rmdir(dir);
 }
@@ -382,7 +386,8 @@ CAPI_EXPORT void *CertOpenStore(const char *provider, DWORD enc, HCRYPTPROV prov
     s->refs = 1;
     s->flags = flags;
     snprintf(s->dir, sizeof s->dir, "%s/%s", root, folder);
-    snprintf(s->props, sizeof s->props, "%s/props/%s/%s", capi_dir(), loc == LOC_CURRENT_USER ? "CurrentUser" : "LocalMachine", folder);
+    snprintf(s->props, sizeof s->props, "%s/props/%s/%s", capi_dir(),
+             loc == LOC_CURRENT_USER ? "CurrentUser" : "LocalMachine", folder);
     int exists = known || (stat(s->dir, &st) == 0 && S_ISDIR(st.st_mode));
     DWORD err = 0;
     if (flags & STORE_DELETE) {
@@ -442,7 +447,8 @@ static CERT_CONTEXT *next_context(STORE *s, CERT_CONTEXT *prev, const CERT_CONTE
     int i = prev ? ((CTX *) prev)->idx + 1 : 0;
     CertFreeCertificateContext(prev);
     for (; s && i < s->n; i++) {
-        if (like && (!s->e[i].file || s->e[i].len != like->cbCertEncoded || memcmp(s->e[i].der, like->pbCertEncoded, s->e[i].len))) continue;
+        if (like && (!s->e[i].file || s->e[i].len != like->cbCertEncoded ||
+                     memcmp(s->e[i].der, like->pbCertEncoded, s->e[i].len))) continue;
         CTX *x = ctx_of_entry(s, i);
         if (x) return &x->c;
     }
@@ -455,7 +461,8 @@ CAPI_EXPORT CERT_CONTEXT *CertEnumCertificatesInStore(void *h, CERT_CONTEXT *pre
     return next_context(h, prev, NULL);
 }
 
-CAPI_EXPORT CERT_CONTEXT *CertFindCertificateInStore(void *h, DWORD enc, DWORD flags, DWORD type, const void *para, CERT_CONTEXT *prev)
+CAPI_EXPORT CERT_CONTEXT *CertFindCertificateInStore(void *h, DWORD enc, DWORD flags, DWORD type, const void *para,
+                                                      CERT_CONTEXT *prev)
 {
     (void) enc; (void) flags;
     if (type != FIND_EXISTING || !para) { CertFreeCertificateContext(prev); capi_fail(E_INVALIDARG); return NULL; }
@@ -516,7 +523,7 @@ CAPI_EXPORT BOOL CertAddCertificateContextToStore(void *h, CERT_CONTEXT *c, DWOR
         CTX *y = ctx_of_entry(s, i);
         if (!y) return capi_fail(ERROR_NOT_ENOUGH_MEMORY);
         free(y->kp);                                        /* (a new entry drops a stale sidecar) */
-        y->kp = !x->kp ? NULL : kp_make(x->kp->pwszContainerName, x->kp->pwszProvName, x->kp->dwProvType, x->kp->dwFlags, x->kp->dwKeySpec);
+        y->kp = kp_copy(x->kp);
         int bad = kp_save(y);
         CertFreeCertificateContext(&y->c);
         if (bad) return capi_fail(E_ACCESSDENIED);
@@ -650,7 +657,8 @@ static int oid_matches(const CRYPT_OID_INFO *i, DWORD type, const void *key, DWO
     if (group && i->dwGroupId != group) return 0;
     if (type == OID_KEY) return !strcmp(i->pszOID, key);
     if (type == ALGID_KEY) return i->Algid == k[0];
-    if (type == SIGN_KEY) return i->Algid == k[0] && i->ExtraInfo.cbData >= 4 && ((const DWORD *) i->ExtraInfo.pbData)[0] == k[1];
+    if (type == SIGN_KEY)                       /* hash ALG_ID, then public key ALG_ID in ExtraInfo */
+        return i->Algid == k[0] && i->ExtraInfo.cbData >= 4 && ((const DWORD *) i->ExtraInfo.pbData)[0] == k[1];
     return 0;
 }
 
