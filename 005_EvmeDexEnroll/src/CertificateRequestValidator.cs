@@ -1,6 +1,7 @@
 using System;
-using System.Security.Cryptography.Pkcs;
+using System.Linq;
 using EvmeDex.Asn1;
+using EvmeDex.Helpers;
 
 namespace EvmeDex.Enroll {
   public class CertificateRequestValidator {
@@ -25,27 +26,30 @@ namespace EvmeDex.Enroll {
       if (certToRenew == null)
         throw new ArgumentNullException("certToRenew");
 
-      var pkcs = new SignedCms();
+      SignedData signedData;
       try {
-        pkcs.Decode(signedCertRequest_);
+        signedData = new SignedData(new CmsMessage(signedCertRequest_).ContentData);
       }
-      catch (System.Security.Cryptography.CryptographicException ex) {
+      catch (Exception ex) {
         throw new ArgumentException("Запрос на сертификат не подписан.", ex);
       }
-      if (pkcs.SignerInfos.Count != 1)
+      if (signedData.SignerInfos.Count() != 1)
         throw new ArgumentException("Запрос на сертификат не подписан или содержит более одной подписи.");
+      // SignedCms under Mono cannot check GOST signatures, so Signaturer checks the signature
+      // value with the signer's certificate from the message, without building its chain.
+      Certificate signerCertificate;
       try {
-        // Passing true checks the signature value only, without building or validating the
-        // signer's certificate chain.
-        pkcs.SignerInfos[0].CheckSignature(true);
+        signerCertificate = Signaturer.VerifySignature(signedData);
       }
-      catch (System.Security.Cryptography.CryptographicException ex) {
+      catch (Exception ex) {
         throw new ArgumentException("Подпись в запросе на сертификат не верна.", ex);
       }
+      if (signerCertificate == null)
+        throw new ArgumentException("Подпись в запросе на сертификат не верна.");
 
       // Comparison is by full Base64 encoding, so a reissued certificate with the same key and
       // subject does not match.
-      return certToRenew.Base64Encoding.Equals(PkiFactory.CreateCertificate(pkcs.SignerInfos[0].Certificate.RawData).Base64Encoding);
+      return certToRenew.Base64Encoding.Equals(signerCertificate.Base64Encoding);
     }
   }
 }

@@ -19,7 +19,7 @@ namespace EvmeDex.Enroll
 
         public static string GetCodeBaseDirectoryName([NotNull] Assembly assembly)
         {
-            // This strips only a "file:\" prefix from the directory of the code base URI.
+            // This strips the "file:\" prefix (Windows) or "file:" prefix (Mono) from the directory of the code base URI.
             return Path.GetDirectoryName(assembly.CodeBase).Replace(@"file:\", string.Empty).Replace("file:", string.Empty);
         }
 

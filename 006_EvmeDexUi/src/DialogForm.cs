@@ -23,5 +23,13 @@ namespace EvmeDex.Ui
 			
 			AutoSize = true;
 		}
+
+		/// <summary>
+		/// Mono при AutoSize не ограничивает размер формы снизу MinimumSize, как это делает .NET.
+		/// </summary>
+		protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+		{
+			base.SetBoundsCore(x, y, System.Math.Max(width, MinimumSize.Width), System.Math.Max(height, MinimumSize.Height), specified);
+		}
 	}
 }

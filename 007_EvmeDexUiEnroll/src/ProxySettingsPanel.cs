@@ -197,6 +197,7 @@ namespace EvmeDex.Ui.Enroll
 					AutoSize = true,
 					Margin = Padding.Empty,
 					FlowDirection = FlowDirection.LeftToRight,
+					WrapContents = false,
 					Enabled = false
 				};
 

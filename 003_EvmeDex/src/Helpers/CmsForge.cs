@@ -15,14 +15,6 @@ namespace EvmeDex.Helpers
     {
         private const int CERT_KEY_PROV_INFO_PROP_ID = 2;
 
-        [DllImport("Crypt32.dll", EntryPoint = "CertGetCertificateContextProperty", SetLastError = true)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool CertGetCertificateContextProperty(
-            CertContextHandle pCertContext,
-            int dwPropId,
-            UnmanagedBuffer pvData,
-            ref int pcbData);
-
         /// <summary>
         /// Подписывает данные с типом содержимого id-data.
         /// </summary>
@@ -76,13 +68,13 @@ namespace EvmeDex.Helpers
                         "Сертификат подписанта отсутствует в хранилище {0} ({1}).", CertificateStore.KnownNames.My, storeLocation));
 
                 int size = 0;
-                if (!CertGetCertificateContextProperty(certificateContext.Handle, CERT_KEY_PROV_INFO_PROP_ID, UnmanagedBuffer.Zero, ref size))
+                if (!Api.CertGetCertificateContextProperty(certificateContext.Handle, CERT_KEY_PROV_INFO_PROP_ID, UnmanagedBuffer.Zero, ref size))
                     throw new CryptoApiException(Marshal.GetLastWin32Error(),
                         "Не удалось определить размер сведений о закрытом ключе сертификата.");
 
                 using (var buffer = new UnmanagedBuffer(size))
                 {
-                    if (!CertGetCertificateContextProperty(certificateContext.Handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref size))
+                    if (!Api.CertGetCertificateContextProperty(certificateContext.Handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref size))
                         throw new CryptoApiException(Marshal.GetLastWin32Error(),
                             "Не удалось получить сведения о закрытом ключе сертификата.");
 

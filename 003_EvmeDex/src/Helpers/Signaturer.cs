@@ -1,8 +1,12 @@
 namespace EvmeDex.Helpers
 {
+    using System.Linq;
+
     using Org.BouncyCastle.Asn1;
     using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.Cms;
     using Org.BouncyCastle.Security;
+    using Org.BouncyCastle.X509;
 
     using EvmeDex.Asn1;
 
@@ -37,6 +41,20 @@ namespace EvmeDex.Helpers
             var requestInfo = request.Raw.GetCertificationRequestInfo();
             return VerifySignature(requestInfo, request.Raw.SignatureAlgorithm,
                 request.Raw.Signature, requestInfo.SubjectPublicKeyInfo);
+        }
+
+        /// <summary>
+        /// Проверяет подпись единственного подписчика CMS SignedData сертификатом подписанта,
+        /// вложенным в сообщение (хеш содержимого и подпись атрибутов), без проверки цепочки.
+        /// </summary>
+        /// <param name="signedData">Подписанные данные с одним подписчиком.</param>
+        /// <returns>Сертификат подписанта, если подпись верна, иначе <c>null</c>.</returns>
+        public static Certificate VerifySignature(SignedData signedData)
+        {
+            var cms = new CmsSignedData(SignedDataAdapter.CreateCmsMessage(signedData).Raw);
+            var signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+            var certificate = cms.GetCertificates("Collection").GetMatches(signer.SignerID).Cast<X509Certificate>().Single();
+            return signer.Verify(certificate) ? PkiFactory.CreateCertificate(certificate.GetEncoded()) : null;
         }
 
         private static bool VerifySignature(Asn1Encodable signedInfo, AlgorithmIdentifier signatureAlgorithm,

@@ -7,6 +7,7 @@ using log4net;
 using EvmeDex.Asn1;
 using EvmeDex.Enroll;
 using EvmeDex.Enroll.Client;
+using EvmeDex.PInvoke.CryptoApi;
 using EvmeDex.Ui.Wizardry;
 
 
@@ -90,17 +91,29 @@ namespace EvmeDex.Ui.Enroll.V3
             try
             {
                 store.Open(OpenFlags.ReadOnly);
-                // The query is lazy and runs only when enumerated, after the finally block has
-                // closed the store; it reads the Certificates collection obtained while the store
-                // was still open.
-                return from X509Certificate2 c in store.Certificates
-                       where c.HasPrivateKey
+                // The query runs before the finally block closes the store: Mono's Close empties
+                // the collection that Certificates returned.
+                return (from X509Certificate2 c in store.Certificates
+                       where HasKeyPair(c)
                             && ReneweeCertificateValidator.IsValid(c, true)
-                       select c;
+                       select c).ToList();
             }
             finally
             {
                 store.Close();
+            }
+        }
+
+        /// <summary>
+        /// Привязка ключевой пары по хранилищу CryptoAPI: X509Certificate2.HasPrivateKey под Mono
+        /// не видит ключей ГОСТ.
+        /// </summary>
+        private static bool HasKeyPair(X509Certificate2 c)
+        {
+            using (var store = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.My, CertificateStore.Location.CurrentUser, CertificateStore.AccessMode.ReadOnly))
+            using (var context = store.FindCertificateContext(PkiFactory.CreateCertificate(c.RawData)))
+            {
+                return context != null && context.HasKeyPair;
             }
         }
 

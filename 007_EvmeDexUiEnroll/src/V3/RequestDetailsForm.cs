@@ -32,7 +32,8 @@ namespace EvmeDex.Ui.Enroll.V3
 				FlowDirection = FlowDirection.TopDown
 			};
 
-			var pnlRequestDetails = new RequestFormDetailsPanel(requestForm) { Parent = tlpMain };
+			// Dock.Fill (StretchedTableLayoutPanel) inside a FlowLayoutPanel gets no width under Mono.
+			var pnlRequestDetails = new RequestFormDetailsPanel(requestForm) { Parent = tlpMain, Dock = DockStyle.None };
 
 			this.pnlSecretPhrase_ = new SecretPhrasePanel
 			{

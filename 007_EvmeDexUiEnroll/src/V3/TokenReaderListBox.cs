@@ -43,7 +43,7 @@ namespace EvmeDex.Ui.Enroll.V3
 			dataSource_.Clear();
 			dataSource_.AddRange(tokenReaders.Select(r => new KeyValuePair<string, TokenReader>(r.Name, r)));
 
-			RefreshItems();
+			((CurrencyManager)BindingContext[dataSource_]).Refresh();
 			Refresh();
 
 			if (dataSource_.Count == 1)

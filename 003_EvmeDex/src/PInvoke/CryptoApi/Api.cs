@@ -398,6 +398,14 @@ namespace EvmeDex.PInvoke.CryptoApi
             int dwFlags,
             ref CRYPT_KEY_PROV_INFO pvData);
 
+        [DllImport("Crypt32.dll", EntryPoint = "CertGetCertificateContextProperty", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool CertGetCertificateContextProperty(
+            CertContextHandle pCertContext,
+            int dwPropId,
+            UnmanagedBuffer pvData,
+            ref int pcbData);
+
         [DllImport("Crypt32.dll", EntryPoint = "CertComparePublicKeyInfo")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool CertComparePublicKeyInfo(

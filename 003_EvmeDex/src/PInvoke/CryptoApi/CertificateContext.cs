@@ -109,6 +109,18 @@ namespace EvmeDex.PInvoke.CryptoApi
         }
 
         /// <summary>
+        /// Привязана ли к сертификату ключевая пара (есть ли свойство CERT_KEY_PROV_INFO_PROP_ID).
+        /// </summary>
+        public bool HasKeyPair
+        {
+            get
+            {
+                int size = 0;
+                return Api.CertGetCertificateContextProperty(Handle, CERT_KEY_PROV_INFO_PROP_ID, UnmanagedBuffer.Zero, ref size);
+            }
+        }
+
+        /// <summary>
         /// Привязка ключевой пары к сертификату (свойство CERT_KEY_PROV_INFO_PROP_ID).
         /// </summary>
         /// <param name="keyPair">

@@ -95,8 +95,8 @@ namespace EvmeDex.Configuration
         {
             try
             {
-                // Перезаписывает только измененные секции конфигурационного файла в соответствующие файлы, не перезаписывает остальные файлы.
-                config_.Save(ConfigurationSaveMode.Modified, false);
+                // Перезаписывает все секции конфигурационного файла: при сохранении только измененных секций Mono теряет секции, сохраненные ранее.
+                config_.Save(ConfigurationSaveMode.Full, false);
                 Log.Debug("Изменения в конфигурационном файле сохранены.");
             }
             catch (Exception error)
