@@ -91,12 +91,15 @@ namespace EvmeDex.Ui.Enroll.V3
             try
             {
                 store.Open(OpenFlags.ReadOnly);
-                // The query runs before the finally block closes the store: Mono's Close empties
-                // the collection that Certificates returned.
-                return (from X509Certificate2 c in store.Certificates
-                       where HasKeyPair(c)
-                            && ReneweeCertificateValidator.IsValid(c, true)
-                       select c).ToList();
+                using (var keyStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.My, CertificateStore.Location.CurrentUser, CertificateStore.AccessMode.ReadOnly))
+                {
+                    // The query runs before the finally block closes the store: Mono's Close empties
+                    // the collection that Certificates returned.
+                    return (from X509Certificate2 c in store.Certificates
+                           where HasKeyPair(keyStore, c)
+                                && ReneweeCertificateValidator.IsValid(c, true)
+                           select c).ToList();
+                }
             }
             finally
             {
@@ -108,10 +111,9 @@ namespace EvmeDex.Ui.Enroll.V3
         /// Привязка ключевой пары по хранилищу CryptoAPI: X509Certificate2.HasPrivateKey под Mono
         /// не видит ключей ГОСТ.
         /// </summary>
-        private static bool HasKeyPair(X509Certificate2 c)
+        private static bool HasKeyPair(CertificateStore keyStore, X509Certificate2 c)
         {
-            using (var store = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.My, CertificateStore.Location.CurrentUser, CertificateStore.AccessMode.ReadOnly))
-            using (var context = store.FindCertificateContext(PkiFactory.CreateCertificate(c.RawData)))
+            using (var context = keyStore.FindCertificateContext(PkiFactory.CreateCertificate(c.RawData)))
             {
                 return context != null && context.HasKeyPair;
             }
