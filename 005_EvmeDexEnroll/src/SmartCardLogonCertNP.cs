@@ -37,22 +37,5 @@ namespace EvmeDex.Enroll
         public SmartCardLogonCertNP()
             : base(OID)
         { }
-
-        public override void Verify(AlternativeNames altNames, NamePolicyResult pr)
-        {
-            // A missing alternative name and a badly formatted one are reported as separate
-            // violations.
-            if (!UpnAltNamePresenceReq.Satisfied(altNames))
-            {
-                pr.AddPolicyViolation(this, UpnAltNamePresenceReq, PrincipalNameOGN.OID, null);
-            }
-            else
-            {
-                string upn = ((PrincipalNameOGN)altNames.FindOtherName(PrincipalNameOGN.OID)).Name;
-
-                if (!UpnFormatReq.Satisfied(upn))
-                    pr.AddPolicyViolation(this, UpnFormatReq, PrincipalNameOGN.OID, upn);
-            }
-        }
     }
 }

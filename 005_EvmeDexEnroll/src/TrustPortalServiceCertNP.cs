@@ -38,22 +38,5 @@ namespace EvmeDex.Enroll
         public TrustPortalServiceCertNP()
             : base(OID)
         { }
-
-        public override void Verify(AlternativeNames altNames, NamePolicyResult pr)
-        {
-            // A missing alternative name and a badly formatted one are reported as separate
-            // violations.
-            if (!ServiceIdAltNamePresenceReq.Satisfied(altNames))
-            {
-                pr.AddPolicyViolation(this, ServiceIdAltNamePresenceReq, TrustPortalServiceIdOGN.OID, null);
-            }
-            else
-            {
-                string serviceId = ((TrustPortalServiceIdOGN)altNames.FindOtherName(TrustPortalServiceIdOGN.OID)).Name;
-
-                if (!ServiceIdFormatReq.Satisfied(serviceId))
-                    pr.AddPolicyViolation(this, ServiceIdFormatReq, TrustPortalServiceIdOGN.OID, serviceId);
-            }
-        }
     }
 }

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace EvmeDex.Ui
 {
 	/// <summary>
-	/// Auto-sized, always-underlined link label with no margin; spacing comes from padding, 5
+	/// Auto-sized, always-underlined link label with no padding; spacing comes from its margin, 5
 	/// pixels on every side by default.
 	/// </summary>
 	[DesignerCategory("NotDesignable")]
@@ -18,8 +18,8 @@ namespace EvmeDex.Ui
 		public PaddedLinkLabel(Control parent, string text, Padding padding)
 		{
 			Parent = parent;
-			Padding = padding;
-			Margin = Padding.Empty;
+			Margin = padding;
+			Padding = Padding.Empty;
 			AutoSize = true;
 			Text = text;
 			LinkBehavior = LinkBehavior.AlwaysUnderline;

@@ -4,7 +4,7 @@ namespace EvmeDex.Ui.Enroll
     using System.Windows.Forms;
 
     /// <summary>
-    /// Поле ввода числового кода заданной разрядности: принимает только цифры и не более
+    /// Поле ввода числового кода заданной разрядности: принимает только цифры и дефис (код вида XX-XX) и не более
     /// <c>digits</c> знаков.
     /// </summary>
     [DesignerCategory("NotDesignable")]
@@ -18,7 +18,7 @@ namespace EvmeDex.Ui.Enroll
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             // Управляющие символы (Backspace, Ctrl+C/V и т. п.) пропускаются.
-            if (!char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar))
+            if (!char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar) && e.KeyChar != '-')
             {
                 e.Handled = true;
             }

@@ -130,6 +130,7 @@ namespace EvmeDex.Ui.Enroll
 				Margin = Padding.Empty;
 				Padding = Padding.Empty;
 				FlowDirection = FlowDirection.TopDown;
+				WrapContents = false;
 
 				SetupAddressPanel();
 

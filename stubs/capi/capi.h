@@ -151,14 +151,15 @@ static inline void capi_hex(const BYTE *p, size_t len, char *out)
     out[2 * len] = 0;
 }
 
-/* Escapes a name for use as one path component: bytes other than [A-Za-z0-9._-] become %XX. */
+/* Escapes a name for use as one path component: bytes below 0x80 other than [A-Za-z0-9._-] become
+ * %XX (bytes of 0x80 and above, UTF-8, stay as they are). */
 static inline void capi_escape(const char *name, char *out, size_t cap)
 {
     static const char d[] = "0123456789ABCDEF";
     size_t o = 0;
     for (const unsigned char *p = (const unsigned char *) name; *p && o + 4 < cap; p++) {
         if ((*p >= 'A' && *p <= 'Z') || (*p >= 'a' && *p <= 'z') || (*p >= '0' && *p <= '9') ||
-            *p == '.' || *p == '_' || *p == '-') out[o++] = (char) *p;
+            *p == '.' || *p == '_' || *p == '-' || *p >= 0x80) out[o++] = (char) *p;
         else { out[o++] = '%'; out[o++] = d[*p >> 4]; out[o++] = d[*p & 15]; }
     }
     out[o] = 0;
@@ -265,7 +266,9 @@ static inline size_t der_oid_from_text(const char *s, BYTE *out)
 
 /* ---- key containers (shared by csp.c and store.c) ----
  * A container is a folder <capi_dir()>/containers/<user|machine>/<provider type>/<reader>/<name>/
- * (reader and name escaped by capi_escape).  The provider takes a container name in any of
+ * (reader and name escaped by capi_escape; a name whose escaped form is longer than a path
+ * component may be is "#" and the FNV-1a hash of the name, which the file "name" of the folder
+ * holds).  The provider takes a container name in any of
  * the CryptoPro forms and keeps the reader and the short name:
  *   \\.\READER\name   (FQCN)      READER\\name   (unique)      name   (short, reader REGISTRY)
  */
@@ -296,6 +299,11 @@ static inline void capi_container_dir(int machine, DWORD prov_type, const char *
     capi_containers_base(machine, prov_type, base, sizeof base);
     capi_escape(reader, er, sizeof er);
     capi_escape(name, en, sizeof en);
+    if (strlen(en) > 255) {
+        uint64_t h = 14695981039346656037ull;
+        for (const unsigned char *c = (const unsigned char *) name; *c; c++) h = (h ^ *c) * 1099511628211ull;
+        snprintf(en, sizeof en, "#%016llx", (unsigned long long) h);
+    }
     snprintf(out, cap, "%s/%s/%s", base, er, en);
 }
 

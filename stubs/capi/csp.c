@@ -17,6 +17,7 @@
  *                      OID, then the libgcrypt private key (canonical S-expression)
  *     cert1, cert2     the certificate bound to the key (KP_CERTIFICATE), DER
  *     pin              the container's PIN, if it has one
+ *     name             the container's short name
  *   dpapi.key          the user's secret of CryptProtectData (AES-256-GCM), made on first use
  *
  * PIN: a container gets one when its key is generated while a PIN is known: the one set on the
@@ -434,7 +435,9 @@ CAPI_EXPORT BOOL CryptAcquireContext(HCRYPTPROV *phProv, const char *container, 
         }
         if (flags & CRYPT_NEWKEYSET) {
             if (exists) { free(p); return capi_fail(NTE_EXISTS); }
-            if (capi_mkdirs(p->dir)) { free(p); return capi_fail(NTE_FAIL); }
+            char np[4500];
+            snprintf(np, sizeof np, "%s/name", p->dir);
+            if (capi_mkdirs(p->dir) || capi_write_file(np, p->name, strlen(p->name))) { free(p); return capi_fail(NTE_FAIL); }
         } else if (!exists) {
             free(p);
             return capi_fail(NTE_BAD_KEYSET);
@@ -472,6 +475,10 @@ static void en_build(prov_t *p, DWORD flags)
         while (cd && (c = readdir(cd))) {
             if (c->d_name[0] == '.') continue;
             capi_unescape(c->d_name, name, sizeof name);
+            snprintf(text, sizeof text, "%s/%s/name", path, c->d_name);
+            size_t n;
+            BYTE *s = capi_read_file(text, &n);
+            if (s) { snprintf(name, sizeof name, "%s", (char *) s); free(s); }
             if (flags & CRYPT_FQCN) snprintf(text, sizeof text, "\\\\.\\%s\\%s", reader, name);
             else if (flags & CRYPT_UNIQUE) snprintf(text, sizeof text, "%s\\\\%s", reader, name);
             else snprintf(text, sizeof text, "%s", name);

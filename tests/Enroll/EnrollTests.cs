@@ -64,9 +64,11 @@ namespace EvmeDex.Tests.Enroll
             var good = GlobalNamePolicyResolver.Instance.ResolveAndVerify(PortalClient("ivanov@kontur.services.example").BuildRawEnrollmentData());
             Assert.True(good.Succeeded, good.ErrorMessage);
 
-            var bad = GlobalNamePolicyResolver.Instance.ResolveAndVerify(PortalClient("ivanov@elsewhere.example").BuildRawEnrollmentData());
+            var builder = PortalClient("ivanov@kontur.services.example");
+            builder.SubjectName.Country = "RUS";
+            var bad = GlobalNamePolicyResolver.Instance.ResolveAndVerify(builder.BuildRawEnrollmentData());
             Assert.False(bad.Succeeded);
-            Assert.Contains("Портала Доверенных Услуг", bad.ErrorMessage);
+            Assert.Contains("'Страна'", bad.ErrorMessage);
         }
 
         [Fact]

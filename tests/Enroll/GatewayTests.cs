@@ -1,6 +1,7 @@
 namespace EvmeDex.Tests.Enroll
 {
     using System;
+    using System.Collections.Generic;
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
@@ -14,6 +15,9 @@ namespace EvmeDex.Tests.Enroll
     using EvmeDex.Enroll.Client;
     using EvmeDex.Enroll.Interfaces;
     using EvmeDex.PInvoke.CryptoApi;
+    using EvmeDex.Ui.Enroll;
+    using EvmeDex.Ui.Enroll.V3;
+    using System.Windows.Forms;
     using Xunit;
 
     /// <summary>The gateway stand-in (stubs/gateway) serving on a free loopback port, with its data under StubEnvironment.</summary>
@@ -122,6 +126,38 @@ namespace EvmeDex.Tests.Enroll
             Config.DefaultCertificateEnrollment.InstallCaCertificates(form.CaResponse.TrustChain.Last(), form.CaResponse.TrustChain.Take(form.CaResponse.TrustChain.Count - 1), false);
             form.ArchiveRequestForm();
             return form;
+        }
+
+        static IEnumerable<Control> Descendants(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+        }
+
+        /// <summary>The V3 wizard (no switch): with two tokens plugged in, the token page waits until one is picked, then reads its id.</summary>
+        [Fact]
+        public void TokenPageOfTheV3WizardWaitsForOneOfTwoTokensToBePicked()
+        {
+            var names = new[] { "A", "B" }.Select(n => "Rutoken lite " + n + NewToken().Substring(0, 6)).ToArray();
+            foreach (var name in names)
+                Directory.CreateDirectory(Path.Combine(StubEnvironment.Root, "rutoken", "readers", name, "token"));
+            var picked = TokenReaderEnumerator.Enumerate(true).Single(r => r.Name.Contains(names[1]));
+            var tokenId = picked.InitializeToken(Config.DefaultRutokenUserPinCode);
+
+            var help = new EvmeDex.Ui.HelpProvider("EvmeDex.chm");
+            var wizard = new CertificateEnrollmentWizard(help, new SettingsEditor(help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.V3), factory_, true);
+            wizard.SelectedPage = wizard.Pages[0];
+            wizard.Next();
+            var page = (TokenSelectionWP) wizard.SelectedPage;
+            var list = Descendants(page).OfType<TokenReaderListBox>().Single();
+            Assert.True(list.Items.Count >= 2);
+            Assert.Null(list.SelectedTokenReader);
+            Assert.False(wizard.NextEnabled);
+
+            list.SelectedIndex = list.Items.Cast<KeyValuePair<string, TokenReader>>().ToList().FindIndex(i => i.Key == picked.Name);
+            Assert.True(wizard.NextEnabled);
+            wizard.Next();
+            Assert.NotSame(page, wizard.SelectedPage);
+            Assert.Equal(tokenId, page.SelectedTokenId);
         }
 
         [Fact]
