@@ -4,6 +4,7 @@ namespace EvmeDex.Tests.Ui
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Windows.Forms;
     using EvmeDex.Asn1;
     using EvmeDex.Configuration;
@@ -142,13 +143,75 @@ namespace EvmeDex.Tests.Ui
 
             Assert.Empty(ClosingDialogs(wizard.Next));
             var folder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
-            var requestFile = Directory.GetFiles(folder, "*.p10").Single();
+            var requestFile = Directory.GetFiles(folder, "*Ромашка.p10").Single();
             var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(requestFile));
             Assert.True(Signaturer.VerifySignature(request));
             Assert.Equal("7707083893-773601001-500100732259", request.Subject.Dn[KnownDnAttributes.UnstructuredName]);
             Assert.Equal(SubjectSignatureQualification.Executive | SubjectSignatureQualification.ResponsibleExecutor, request.ExtractSubjectSignatureQualification());
             Assert.Contains("кодовое слово", File.ReadAllText(requestFile + ".html"));
             Assert.Contains("<secret>кодовое слово</secret>", File.ReadAllText(requestFile + ".private.xml"));
+        }
+
+        /// <summary>Набирает текст в поле так, как клавиатура: знак, который поле отклоняет при нажатии, в текст не попадает.</summary>
+        static void Type(Control box, string text)
+        {
+            var onKeyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (var c in text)
+            {
+                var e = new KeyPressEventArgs(c);
+                onKeyPress.Invoke(box, new object[] { e });
+                if (!e.Handled)
+                    box.Text += c;
+            }
+        }
+
+        /// <summary>Мастер KeGovAgency: код контролирующего органа в форме XXX-XXX и длинное название организации на кириллице; ключевой контейнер носит это название.</summary>
+        [Fact]
+        public void KeGovAgencyWizardMakesAMonitoringRequestForALongOrganizationName()
+        {
+            const string organization = "ИФНС России по Ленинскому району г. Екатеринбурга";
+            var wizard = new GoverningAgencyCRW(Help, new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.KeGovAgency));
+            wizard.SelectedPage = wizard.Pages[0];
+            wizard.Next();
+            ((CertUsageSelectionWP) wizard.SelectedPage).GuessSelectedCertUsage(Config.PredefinedCertUsages["ke-monitoring"]);
+            wizard.Next();
+            var page = (KeMonitoringDCWP) wizard.SelectedPage;
+            page.FillData(Dn(true), AltNames);
+            Input(page, "Организация").Text = organization;
+            Type(Input(page, "Код контролирующего органа"), "540-123");
+            Assert.Empty(ClosingDialogs(wizard.Next));
+            Assert.Empty(ClosingDialogs(wizard.Next));
+
+            var folder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
+            var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(Directory.GetFiles(folder, "*" + organization + ".p10").Single()));
+            Assert.Equal("MONITORING_540-123", request.Subject.Dn[KnownDnAttributes.CommonName]);
+            Assert.Contains(Config.DefaultCertificateEnrollment.GetKeyContainersList(Config.DefaultCsp, false), c => c.ShortName.EndsWith(organization));
+        }
+
+        /// <summary>Универсальный мастер (режим Universal) делает запрос для области применения pdu-client.</summary>
+        [Fact]
+        public void UniversalWizardMakesAPduClientRequest()
+        {
+            var form = new CreateRequestWizardForm(Help, new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.Universal), false);
+            Func<string, object> field = name => typeof(CreateRequestWizardForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            var wizard = (EvmeDex.Ui.Wizardry.Wizard) field("wizRequestGenerator");
+            var requestFile = Path.Combine(StubEnvironment.Root, "pdu-client.p10");
+            ((TextBox) field("tbxRequestFileName")).Text = requestFile;
+
+            wizard.SelectedPage = wizard.Pages[0];
+            wizard.Next();
+            ((ComboBox) field("cmbxCertUsages")).SelectedValue = Config.PredefinedCertUsages["pdu-client"];
+            wizard.Next();
+            var dn = Dn(true);
+            foreach (DataGridViewRow row in ((DataGridView) field("dgDn")).Rows)
+                if (dn.HasAttribute((EvmeDex.Oid) row.Cells["gcDnAttrOid"].Value))
+                    row.Cells["gcDnAttrValue"].Value = dn[(EvmeDex.Oid) row.Cells["gcDnAttrOid"].Value];
+            for (var i = 0; i < 6; i++)
+                Assert.Empty(ClosingDialogs(wizard.Next));
+
+            var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(requestFile));
+            Assert.Equal("Иванов Иван Иванович", request.Subject.Dn[KnownDnAttributes.CommonName]);
+            Assert.Contains(KnownEkus.TrustPortalClient, request.ExtractCertificateUsage().Ekus);
         }
 
         static ImmutableRequestForm NewRequestForm()
