@@ -16,7 +16,6 @@ using EvmeDex.Ui;
 using EvmeDex.Ui.Enroll.V3;
 
 [assembly: log4net.Config.XmlConfigurator(ConfigFile = "EvmeDex.log4net", Watch = true)]
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("EvmeDex.Tests")]
 
 namespace EvmeDex.Ui.Enroll.Console
 {

@@ -47,7 +47,7 @@ namespace EvmeDex {
             }
             // The Local\ prefix limits the mutex to this session. Adding the user SID and the
             // assembly full name lets different users and different builds run side by side.
-            var appName = string.Format(@"Local\{0}-{1}", sid, (Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly()).FullName);
+            var appName = string.Format(@"Local\{0}-{1}", sid, Assembly.GetEntryAssembly().FullName);
             bool createdNew;
             // initiallyOwned is true, so this thread owns the mutex. The caller must keep the
             // returned object alive, or the guard can be released early.

@@ -11,8 +11,6 @@ using EvmeDex.PInvoke;
 using EvmeDex.Ui.Resources;
 using EvmeDex.Ui.Wizardry;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("EvmeDex.Tests")]
-
 namespace EvmeDex.Ui.Enroll
 {
     // КРВ, в котором реализована общая для всех видов запросов на сертификат логика работы

@@ -128,7 +128,13 @@ namespace EvmeDex.Ui.Enroll
 
 					dgcRegion_.Items.Add(attrValue);
 
-					RegionComboBox.AddRegions(dgcRegion_.Items);
+					using (StringReader reader = new StringReader(TextResources.Regions))
+					{
+						String region;
+
+						while ((region = reader.ReadLine()) != null)
+							dgcRegion_.Items.Add(region);
+					}
 
 					dgcRegion_.Value = dgcRegion_.Items[0];
 
@@ -913,8 +919,8 @@ namespace EvmeDex.Ui.Enroll
 		{
 			SubjectSignatureQualification qualificationOption = (SubjectSignatureQualification) cmbxSignatureQualification.SelectedValue;
 
-			// NotSpecified is returned without any extra flags. Every other choice gets the
-			// Employee flag, plus the representative flag when that box is checked.
+			// None is returned without any extra flags. Every other choice gets the
+			// ResponsibleExecutor flag, plus AuthorizedRepresentative when that box is checked.
 			if (qualificationOption == SubjectSignatureQualification.None)
 				return qualificationOption;
 

@@ -1,7 +1,6 @@
 namespace EvmeDex.Ui.Enroll
 {
     using System;
-    using System.Collections;
     using System.ComponentModel;
     using System.IO;
     using System.Windows.Forms;
@@ -22,20 +21,13 @@ namespace EvmeDex.Ui.Enroll
             Anchor = AnchorStyles.Left | AnchorStyles.Right;
             Margin = new Padding(0, 2, 0, 2);
 
-            AddRegions(Items);
-        }
-
-        /// <summary>
-        /// Добавляет в список названия регионов из ресурсов, по одному на строку.
-        /// </summary>
-        internal static void AddRegions(IList items)
-        {
+            // Названия регионов берутся из ресурсов, по одному на строку.
             using (StringReader reader = new StringReader(TextResources.Regions))
             {
                 String region;
 
                 while ((region = reader.ReadLine()) != null)
-                    items.Add(region);
+                    Items.Add(region);
             }
         }
     }

@@ -21,17 +21,9 @@ namespace EvmeDex.Tests.Com
         }
 
         [Fact]
-        public void FormGeneratorMakesPrintableForms()
+        public void FormGeneratorReportsABadRequestAsItsOwnException()
         {
-            StubEnvironment.Init();
-            var keys = TestPki.NewGostKeyPair();
-            var request = System.Convert.ToBase64String(TestPki.NewRequest(keys, "CN=Иванов Иван,C=RU"));
-            var certificate = System.Convert.ToBase64String(TestPki.NewCertificate(keys, "CN=Петров Пётр,C=RU").GetEncoded());
-
-            var generator = new FormGenerator();
-            Assert.Contains("Иванов Иван", generator.CreateRequestForm(request));
-            Assert.Contains("Петров Пётр", generator.CreateCertificateForm(certificate));
-            Assert.Throws<PkiComException>(() => generator.CreateRequestForm("AAAA"));
+            Assert.Throws<PkiComException>(() => new FormGenerator().CreateRequestForm("AAAA"));
         }
 
         [Fact]

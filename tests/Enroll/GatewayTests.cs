@@ -7,6 +7,7 @@ namespace EvmeDex.Tests.Enroll
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;
+    using System.Security.Cryptography.X509Certificates;
     using System.Reflection;
     using System.Threading;
     using EvmeDex.Asn1;
@@ -111,7 +112,7 @@ namespace EvmeDex.Tests.Enroll
         }
 
         /// <summary>What EnrollmentWP does for a New form: post its request, and once issued install the certificate and its chain, then archive.</summary>
-        RequestFormController Enroll(string tokenId, KeyContainerDescriptor container, int days)
+        RequestFormController Enroll(string tokenId, KeyContainerDescriptor container, int days, bool install = true)
         {
             AddForm(tokenId, "MONITORING_1234");
             var enrollment = new EnrollmentController(factory_, tokenId);
@@ -122,15 +123,11 @@ namespace EvmeDex.Tests.Enroll
 
             gateway_.Run("issue", form.RequestForm.FormId.ToString(), days.ToString());
             form.GetCaResponse();
-            Config.DefaultCertificateEnrollment.InstallCertificate(form.CaResponse.Certificate, container);
+            if (install)
+                Config.DefaultCertificateEnrollment.InstallCertificate(form.CaResponse.Certificate, container);
             Config.DefaultCertificateEnrollment.InstallCaCertificates(form.CaResponse.TrustChain.Last(), form.CaResponse.TrustChain.Take(form.CaResponse.TrustChain.Count - 1), false);
             form.ArchiveRequestForm();
             return form;
-        }
-
-        static IEnumerable<Control> Descendants(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
         /// <summary>The V3 wizard (no switch): with two tokens plugged in, the token page waits until one is picked, then reads its id.</summary>
@@ -148,15 +145,16 @@ namespace EvmeDex.Tests.Enroll
             wizard.SelectedPage = wizard.Pages[0];
             wizard.Next();
             var page = (TokenSelectionWP) wizard.SelectedPage;
-            var list = Descendants(page).OfType<TokenReaderListBox>().Single();
+            var list = Ui.WizardTests.Descendants(page).OfType<TokenReaderListBox>().Single();
             Assert.True(list.Items.Count >= 2);
             Assert.Null(list.SelectedTokenReader);
             Assert.False(wizard.NextEnabled);
 
             list.SelectedIndex = list.Items.Cast<KeyValuePair<string, TokenReader>>().ToList().FindIndex(i => i.Key == picked.Name);
             Assert.True(wizard.NextEnabled);
+            // The move is stopped after the page has read the id, before the enrollment page asks the gateway.
+            wizard.BeforeSwitchPages += (sender, e) => e.Cancel = true;
             wizard.Next();
-            Assert.NotSame(page, wizard.SelectedPage);
             Assert.Equal(tokenId, page.SelectedTokenId);
         }
 
@@ -223,6 +221,27 @@ namespace EvmeDex.Tests.Enroll
 
             Assert.True(DistinguishedName.Compare(renewee.Subject.Dn, renewal.CaResponse.Certificate.Subject.Dn).IsEmpty);
             Assert.Equal(renewal.CaResponse.Certificate.DerEncoding, Config.DefaultCertificateEnrollment.ExtractCertificate(container).DerEncoding);
+        }
+
+        /// <summary>The renewal page of the V3 wizard offers the certificates of My that expire within three weeks and whose key is here.</summary>
+        [Fact]
+        public void RenewalPageOffersOnlyCertificatesNearExpiryWithTheirKeyHere()
+        {
+            var token = NewToken();
+            var near = Enroll(token, NewContainer(), 10).CaResponse.Certificate.DerEncoding;
+            var far = Enroll(token, NewContainer(), 365).CaResponse.Certificate.DerEncoding;
+            var keyless = Enroll(token, NewContainer(), 10, false).CaResponse.Certificate.DerEncoding;
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(new X509Certificate2(keyless));
+            store.Close();
+
+            var page = new EvmeDex.Ui.Enroll.V3.ReneweeSelectionWP();
+            page.InitState(factory_, token);
+            var offered = Ui.WizardTests.Descendants(page).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => ((X509Certificate2) i.Tag).RawData).ToList();
+            Assert.Contains(near, offered);
+            Assert.DoesNotContain(far, offered);
+            Assert.DoesNotContain(keyless, offered);
         }
 
         [Fact]

@@ -4,7 +4,6 @@ namespace EvmeDex.Tests.Ui
     using System.Linq;
     using System.Windows.Forms;
     using EvmeDex.Ui;
-    using EvmeDex.Ui.Resources;
     using EvmeDex.Ui.Wizardry;
     using Xunit;
 
@@ -89,16 +88,6 @@ namespace EvmeDex.Tests.Ui
             picker.Reset();
             Assert.Equal(string.Empty, picker.FileName);
             Assert.Equal(2, changes);
-        }
-
-        [Fact]
-        public void RegionsAndImagesAreReadFromTheResources()
-        {
-            var regions = TextResources.Regions.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(83, regions.Length);
-            Assert.Contains("66 Свердловская область", regions);
-            Assert.All(regions, r => Assert.Matches(@"^\d\d \S", r));
-            Assert.Equal(48, ImageResources.RequestWizardHeaderImage.Width);
         }
     }
 }

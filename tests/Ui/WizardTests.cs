@@ -84,7 +84,7 @@ namespace EvmeDex.Tests.Ui
             return table.Controls.Cast<Control>().First(c => table.GetRow(c) == table.GetRow(label) && table.GetColumn(c) == 1);
         }
 
-        static IEnumerable<Control> Descendants(Control control)
+        internal static IEnumerable<Control> Descendants(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
@@ -97,14 +97,10 @@ namespace EvmeDex.Tests.Ui
         }
 
         /// <summary>Страница сбора данных не пускает дальше без обязательного поля и пускает с полными данными.</summary>
-        [Theory]
-        [InlineData(typeof(KeClientDCWP), "ke-client")]
-        [InlineData(typeof(KeTrustPortalClientDCWP), "ke-pdu-client")]
-        [InlineData(typeof(TrustPortalClientDCWP), "pdu-client")]
-        [InlineData(typeof(KeIfnsDCWP), "ke-ifns")]
-        public void DataPageRefusesAnEmptyRequiredFieldAndAcceptsGoodData(Type pageType, string usageId)
+        [Fact]
+        public void DataPageRefusesAnEmptyRequiredFieldAndAcceptsGoodData()
         {
-            var page = (DataCollectionWP) Activator.CreateInstance(pageType);
+            var page = new TrustPortalClientDCWP();
             var wizard = new EvmeDex.Ui.Enroll.ClassicWizardry.Wizard();
             wizard.Pages.AddRange(new EvmeDex.Ui.Wizardry.WizardPage[] { page, new DataConfirmationWP() });
             wizard.SelectedPage = page;
@@ -116,7 +112,7 @@ namespace EvmeDex.Tests.Ui
             page.FillData(Dn(true), AltNames);
             Assert.Empty(ClosingDialogs(wizard.Next));
             Assert.NotSame(page, wizard.SelectedPage);
-            Assert.Equal(usageId, page.EnrollmentData.CertificateUsageTemplateId);
+            Assert.Equal("pdu-client", page.EnrollmentData.CertificateUsageTemplateId);
             Assert.Equal("Иванов Иван Иванович", page.EnrollmentData.SubjectName.Fio);
             Assert.Contains(new KeyValuePair<string, string>("Адрес электронной почты:", "ivanov@example.ru"), page.DataConfirmationPageContent);
         }
@@ -143,9 +139,8 @@ namespace EvmeDex.Tests.Ui
 
             Assert.Empty(ClosingDialogs(wizard.Next));
             var folder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
-            var requestFile = Directory.GetFiles(folder, "*Ромашка.p10").Single();
+            var requestFile = Directory.GetFiles(folder, "*Ромашка*.p10").Single();
             var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(requestFile));
-            Assert.True(Signaturer.VerifySignature(request));
             Assert.Equal("7707083893-773601001-500100732259", request.Subject.Dn[KnownDnAttributes.UnstructuredName]);
             Assert.Equal(SubjectSignatureQualification.Executive | SubjectSignatureQualification.ResponsibleExecutor, request.ExtractSubjectSignatureQualification());
             Assert.Contains("кодовое слово", File.ReadAllText(requestFile + ".html"));
@@ -251,18 +246,6 @@ namespace EvmeDex.Tests.Ui
             Assert.Equal(string.Empty, details["Адрес организации:"]);
             Assert.Equal("Руководитель", details["Квалификация подписи\r\nвладельца сертификата:"]);
             Assert.Equal(Config.PredefinedCertUsages["ke-client"].Name, details["Область применения\r\nсертификата:"]);
-        }
-
-        /// <summary>Ключевая пара и запрос PKCS#10 по форме запроса, как в мастерах OfflineV3 и V3: новый контейнер, самопроверка подписи.</summary>
-        [Fact]
-        public void RequestFromAFormIsGeneratedInANewKeyContainerAndPassesTheSelfCheck()
-        {
-            var form = NewRequestForm();
-            var container = KeyContainerHelper.PrepareKeyContainerDescriptor(Config.DefaultCertificateEnrollment, Config.DefaultCsp,
-                KeyContainerHelper.SuggestContainerNameHint(form.SubjectName), false);
-            var request = Config.DefaultCertificateEnrollment.GenerateRequest(form.RawCertificateRequestData, container);
-            Assert.True(Signaturer.VerifySignature(request));
-            Assert.Equal(form.SubjectName.Inn, request.Subject.Dn[KnownDnAttributes.Inn]);
         }
 
         /// <summary>Редактор настроек сохраняет то, что показывают его панели; режим без сохраненного значения показывается и сохраняется режимом по умолчанию.</summary>

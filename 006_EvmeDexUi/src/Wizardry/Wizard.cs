@@ -1010,7 +1010,7 @@ private readonly WizardPagesCollection pages_;
 
 /// <summary>
 /// Типизированная коллекция страниц мастера. Добавленная страница получает мастера
-/// владельцем и становится текущей; удаленная страница теряет владельца.
+/// владельцем и становится текущей.
 /// </summary>
 public class WizardPagesCollection : System.Collections.CollectionBase
 {
@@ -1049,36 +1049,11 @@ public class WizardPagesCollection : System.Collections.CollectionBase
 		return this.List.Contains(page);
 	}
 
-	public void Insert(int index, WizardPage page)
-	{
-		this.List.Insert(index, page);
-	}
-
-	public void Remove(WizardPage page)
-	{
-		this.List.Remove(page);
-	}
-
 	protected override void OnInsertComplete(int index, object value)
 	{
 		base.OnInsertComplete(index, value);
 		((WizardPage)value).Owner = this.owner_;
 		this.owner_.SelectedIndex = index;
-	}
-
-	protected override void OnRemoveComplete(int index, object value)
-	{
-		base.OnRemoveComplete(index, value);
-		var page = (WizardPage)value;
-
-		// Вместо удаленной текущей страницы становится текущей страница на ее месте
-		// или последняя.
-		if (this.owner_.SelectedPage == page)
-		{
-			this.owner_.SelectedIndex = index < this.Count ? index : this.Count - 1;
-		}
-
-		page.Owner = null;
 	}
 }
 
