@@ -266,9 +266,9 @@ static inline size_t der_oid_from_text(const char *s, BYTE *out)
 
 /* ---- key containers (shared by csp.c and store.c) ----
  * A container is a folder <capi_dir()>/containers/<user|machine>/<provider type>/<reader>/<name>/
- * (reader and name escaped by capi_escape; a name whose escaped form is longer than a path
- * component may be is "#" and the FNV-1a hash of the name, which the file "name" of the folder
- * holds).  The provider takes a container name in any of
+ * (reader and name escaped by capi_escape; a name whose escaped form is too long for a path
+ * component, over 255 bytes, becomes "#" and the FNV-1a hash of the name; the folder's file "name"
+ * holds the name).  The provider takes a container name in any of
  * the CryptoPro forms and keeps the reader and the short name:
  *   \\.\READER\name   (FQCN)      READER\\name   (unique)      name   (short, reader REGISTRY)
  */

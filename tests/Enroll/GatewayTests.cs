@@ -7,9 +7,10 @@ namespace EvmeDex.Tests.Enroll
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;
-    using System.Security.Cryptography.X509Certificates;
     using System.Reflection;
+    using System.Security.Cryptography.X509Certificates;
     using System.Threading;
+    using System.Windows.Forms;
     using EvmeDex.Asn1;
     using EvmeDex.Configuration;
     using EvmeDex.Enroll;
@@ -18,7 +19,6 @@ namespace EvmeDex.Tests.Enroll
     using EvmeDex.PInvoke.CryptoApi;
     using EvmeDex.Ui.Enroll;
     using EvmeDex.Ui.Enroll.V3;
-    using System.Windows.Forms;
     using Xunit;
 
     /// <summary>The gateway stand-in (stubs/gateway) serving on a free loopback port, with its data under StubEnvironment.</summary>
