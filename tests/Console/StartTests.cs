@@ -1,9 +1,8 @@
 namespace EvmeDex.Tests.Console
 {
     using System;
-    using System.Linq;
+    using System.Collections.Generic;
     using System.Reflection;
-    using System.Windows.Forms;
     using EvmeDex.Configuration;
     using EvmeDex.Enroll.Client;
     using EvmeDex.Ui.Enroll.Console;
@@ -21,30 +20,13 @@ namespace EvmeDex.Tests.Console
         /// CertEnroll.exe, запущенный в этом домене так, как его запускает mono (он становится входной сборкой, которую
         /// называет его защита от второго запуска), с неизвестным ключом: он показывает окно справки об использовании.
         /// </summary>
-        static readonly Lazy<string> Usage = new Lazy<string>(() =>
-        {
-            string usage = null;
-            using (var timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (sender, args) =>
-                {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                    if (dialog != null)
-                    {
-                        usage = dialog.Text;
-                        dialog.Close();
-                    }
-                };
-                timer.Start();
-                AppDomain.CurrentDomain.ExecuteAssembly(typeof(GatewayProxySettingsProvider).Assembly.Location, new[] { "-unknown" });
-            }
-            return usage;
-        });
+        static readonly Lazy<List<string>> Usage = new Lazy<List<string>>(() => Ui.WizardTests.ClosingDialogs(
+            () => AppDomain.CurrentDomain.ExecuteAssembly(typeof(GatewayProxySettingsProvider).Assembly.Location, new[] { "-unknown" })));
 
         /// <summary>Закрытые статические методы CertEnrollApp вызываются через отражение.</summary>
         static object CallApp(string method, params object[] args)
         {
-            Assert.Equal("Получение сертификатов ЭЦП", Usage.Value);
+            Assert.Equal(new[] { "Получение сертификатов ЭЦП" }, Usage.Value);
             var app = typeof(GatewayProxySettingsProvider).Assembly.GetType("EvmeDex.Ui.Enroll.Console.CertEnrollApp");
             return app.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }

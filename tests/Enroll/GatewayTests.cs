@@ -140,8 +140,7 @@ namespace EvmeDex.Tests.Enroll
             var picked = TokenReaderEnumerator.Enumerate(true).Single(r => r.Name.Contains(names[1]));
             var tokenId = picked.InitializeToken(Config.DefaultRutokenUserPinCode);
 
-            var help = new EvmeDex.Ui.HelpProvider("EvmeDex.chm");
-            var wizard = new CertificateEnrollmentWizard(help, new SettingsEditor(help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.V3), factory_, true);
+            var wizard = new CertificateEnrollmentWizard(new EvmeDex.Ui.HelpProvider("EvmeDex.chm"), Ui.WizardTests.Editor(CertReqMode.V3), factory_, true);
             wizard.SelectedPage = wizard.Pages[0];
             wizard.Next();
             var page = (TokenSelectionWP) wizard.SelectedPage;

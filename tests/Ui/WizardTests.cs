@@ -23,6 +23,15 @@ namespace EvmeDex.Tests.Ui
     {
         static readonly HelpProvider Help = new HelpProvider("EvmeDex.chm");
 
+        /// <summary>Папка "Запрос на сертификат" на рабочем столе, куда мастера сохраняют запросы.</summary>
+        static readonly string RequestFolder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
+
+        /// <summary>Редактор настроек, как его создает программа: настройки в конфигурации пользователя, режим по умолчанию <paramref name="defaultMode"/>.</summary>
+        internal static SettingsEditor Editor(CertReqMode defaultMode)
+        {
+            return new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, defaultMode);
+        }
+
         public WizardTests()
         {
             StubEnvironment.Init();
@@ -54,7 +63,7 @@ namespace EvmeDex.Tests.Ui
         };
 
         /// <summary>Выполняет действие, закрывая открывающиеся модальные окна; возвращает их заголовки.</summary>
-        static List<string> ClosingDialogs(Action action)
+        internal static List<string> ClosingDialogs(Action action)
         {
             var shown = new List<string>();
             using (var timer = new Timer { Interval = 100 })
@@ -121,7 +130,7 @@ namespace EvmeDex.Tests.Ui
         [Fact]
         public void KeClientWizardSavesTheRequestWithItsFormAndPrivateData()
         {
-            var wizard = new ClientCRW(Help, new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.KeClient));
+            var wizard = new ClientCRW(Help, Editor(CertReqMode.KeClient));
             wizard.SelectedPage = wizard.Pages[0];
             wizard.Next();
             wizard.Next();
@@ -138,8 +147,7 @@ namespace EvmeDex.Tests.Ui
             Assert.Equal("Руководитель", confirmation["Квалификация подписи:"]);
 
             Assert.Empty(ClosingDialogs(wizard.Next));
-            var folder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
-            var requestFile = Directory.GetFiles(folder, "*Ромашка*.p10").Single();
+            var requestFile = Directory.GetFiles(RequestFolder, "*Ромашка*.p10").Single();
             var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(requestFile));
             Assert.Equal("7707083893-773601001-500100732259", request.Subject.Dn[KnownDnAttributes.UnstructuredName]);
             Assert.Equal(SubjectSignatureQualification.Executive | SubjectSignatureQualification.ResponsibleExecutor, request.ExtractSubjectSignatureQualification());
@@ -165,7 +173,7 @@ namespace EvmeDex.Tests.Ui
         public void KeGovAgencyWizardMakesAMonitoringRequestForALongOrganizationName()
         {
             const string organization = "ИФНС России по Ленинскому району г. Екатеринбурга";
-            var wizard = new GoverningAgencyCRW(Help, new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.KeGovAgency));
+            var wizard = new GoverningAgencyCRW(Help, Editor(CertReqMode.KeGovAgency));
             wizard.SelectedPage = wizard.Pages[0];
             wizard.Next();
             ((CertUsageSelectionWP) wizard.SelectedPage).GuessSelectedCertUsage(Config.PredefinedCertUsages["ke-monitoring"]);
@@ -177,8 +185,7 @@ namespace EvmeDex.Tests.Ui
             Assert.Empty(ClosingDialogs(wizard.Next));
             Assert.Empty(ClosingDialogs(wizard.Next));
 
-            var folder = Path.Combine(StubEnvironment.Root, "Desktop", "Запрос на сертификат");
-            var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(Directory.GetFiles(folder, "*" + organization + ".p10").Single()));
+            var request = PkiFactory.CreateCertificateRequest(File.ReadAllText(Directory.GetFiles(RequestFolder, "*" + organization + ".p10").Single()));
             Assert.Equal("MONITORING_540-123", request.Subject.Dn[KnownDnAttributes.CommonName]);
             Assert.Contains(Config.DefaultCertificateEnrollment.GetKeyContainersList(Config.DefaultCsp, false), c => c.ShortName.EndsWith(organization));
         }
@@ -187,7 +194,7 @@ namespace EvmeDex.Tests.Ui
         [Fact]
         public void UniversalWizardMakesAPduClientRequest()
         {
-            var form = new CreateRequestWizardForm(Help, new SettingsEditor(Help, EvmeDexConfigManager.Instance, EvmeDexConfigManager.Instance, CertReqMode.Universal), false);
+            var form = new CreateRequestWizardForm(Help, Editor(CertReqMode.Universal), false);
             Func<string, object> field = name => typeof(CreateRequestWizardForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             var wizard = (EvmeDex.Ui.Wizardry.Wizard) field("wizRequestGenerator");
             var requestFile = Path.Combine(StubEnvironment.Root, "pdu-client.p10");
