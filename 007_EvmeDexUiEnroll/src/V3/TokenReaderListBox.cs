@@ -50,6 +50,10 @@ namespace EvmeDex.Ui.Enroll.V3
 			{
 				SelectedIndex = 0;
 			}
+
+			// Raised once the list is settled, as Clear does, so listeners see the final selection:
+			// a lone reader selected, none while several wait for the user's choice.
+			OnSelectedValueChanged(System.EventArgs.Empty);
 		}
 	}
 }

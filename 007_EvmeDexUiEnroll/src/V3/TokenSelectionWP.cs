@@ -85,11 +85,6 @@ namespace EvmeDex.Ui.Enroll.V3
                 SelectedTokenId = string.Empty;
                 lbxTokenReader_.Clear();
                 lbxTokenReader_.Fill(TokenReaderEnumerator.Enumerate(true));
-                // Fill selects a lone reader itself; with several, Next waits for the user's choice.
-                if (Owner != null)
-                {
-                    Owner.NextEnabled = lbxTokenReader_.SelectedTokenReader != null;
-                }
             }
             finally
             {
