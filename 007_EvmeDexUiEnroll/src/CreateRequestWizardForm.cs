@@ -814,7 +814,7 @@ namespace EvmeDex.Ui.Enroll
 					maxNameWidth = newNameWidth;
 			}
 
-			gcAltNameAttrName.Width = maxNameWidth + 10;
+			gcAltNameAttrName.Width = Math.Max(gcAltNameAttrName.MinimumWidth, maxNameWidth + 10);
 
 			if (dgAltNames.RowCount > 0)
 				dgAltNames.CurrentCell = dgAltNames["gcAltNameAttrValue", 0];

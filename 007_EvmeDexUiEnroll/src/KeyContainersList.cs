@@ -443,6 +443,8 @@ namespace EvmeDex.Ui.Enroll
 		{
 			var font = e.Node.TreeView.Font;
 			var selected = (e.State & TreeNodeStates.Selected) != 0;
+			if (selected)
+				e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds);
 			// Bad-container rows are recognized by their text prefix alone, so no ordinary row
 			// text may start with badContainerTreeNodeTextPrefix_.
 			if (!e.Node.Text.StartsWith(badContainerTreeNodeTextPrefix_))
