@@ -177,11 +177,14 @@ namespace EvmeDex.Asn1
 		    {
 		        foreach (Asn1Encodable attr in unauthAttrs)
 		        {
+		            var attrId = DerObjectIdentifier.GetInstance(Asn1Sequence.GetInstance(attr)[0]);
+		            if (attrId.Id.Equals(KnownCmsAttributes.TimeStampToken.Value))
+		                continue;
 		            unathAttrsVector.Add(attr);
 		        }
 		    }
-		    // If the signer already held a time-stamp token, this adds a second one rather than
-		    // replacing it.
+		    // If the signer already held a time-stamp token, it is replaced rather than kept
+		    // alongside this one.
 		    unathAttrsVector.Add(new Org.BouncyCastle.Asn1.Cms.Attribute(
 		                             KnownCmsAttributes.TimeStampToken.Raw, 
 		                             new DerSet(this.TimeStampToken.CmsMessage.Raw)));
