@@ -71,9 +71,8 @@ namespace EvmeDex.Asn1
                 case RepresentationStyle.Microsoft:
                     return ToDirectoryString(DnAttributesNaming.Microsoft, reverse: true, rdnDelimiter: ",", escapeSpecialChars: true);
                 case RepresentationStyle.Cpuc:
-                    // An empty map makes every attribute print as its dotted OID, because the name
-                    // is only replaced when the map has the key.
-                    return ToDirectoryString(new Dictionary<Oid, string>(), reverse: false, rdnDelimiter: ", ", escapeSpecialChars: true);
+                    // Microsoft naming, order and delimiter, with values quoted.
+                    return ToDirectoryString(DnAttributesNaming.Microsoft, reverse: true, rdnDelimiter: ",", escapeSpecialChars: true);
                 default:
                     throw new ArgumentException(
                         string.Format("Неизвестное значение перечислимого типа EvmeDex.Asn1.DistinguishedName.RepresentationStyle: {0}.",
