@@ -33,7 +33,7 @@ namespace EvmeDex.Asn1
                 var sb = new StringBuilder();
                 // Each status string goes on its own line, so the text always ends with a line
                 // break; an empty list gives an empty string.
-                for (var i = 0; i < Raw.StatusString.Count; ++i)
+                for (var i = 0; Raw.StatusString != null && i < Raw.StatusString.Count; ++i)
                     sb.AppendLine(((DerStringBase)Raw.StatusString[i]).GetString());
                 return sb.ToString();
             }
@@ -42,6 +42,6 @@ namespace EvmeDex.Asn1
         /// <summary>
         /// The failure bits are cast directly to the flags enum.
         /// </summary>
-        public PkiFailureInfo FailureInfo { get { return (PkiFailureInfo)Raw.FailInfo.IntValue; } }
+        public PkiFailureInfo FailureInfo { get { return Raw.FailInfo == null ? PkiFailureInfo.None : (PkiFailureInfo)Raw.FailInfo.IntValue; } }
     }
 }
