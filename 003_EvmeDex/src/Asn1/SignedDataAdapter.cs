@@ -10,9 +10,9 @@ namespace EvmeDex.Asn1 {
     }
 
     public static SignedData DetachSignatures(SignedData sd, bool dropUnsignedAttributes) {
-      // Detaching keeps the id-data type but drops the content. Signatures still verify only
+      // Detaching keeps the encapsulated content type but drops the content. Signatures still verify only
       // against content supplied separately.
-      ContentInfo emptyEncapsulatedContent = new ContentInfo(CmsObjectIdentifiers.Data, null);
+      ContentInfo emptyEncapsulatedContent = new ContentInfo(sd.Raw.EncapContentInfo.ContentType, null);
       Asn1Set signerInfos = sd.Raw.SignerInfos;
       if (dropUnsignedAttributes) {
         var signers = new Asn1EncodableVector();
