@@ -536,8 +536,10 @@ CAPI_EXPORT BOOL CryptGetProvParam(HCRYPTPROV hProv, DWORD param, BYTE *pb, DWOR
             if (*plen < strlen(s) + 1) { *plen = p->en_max; return capi_fail(ERROR_MORE_DATA); }
             memcpy(pb, s, strlen(s) + 1);
             p->en_pos++;
+            *plen = (DWORD) strlen(s) + 1; /* a fetched name gives its own length */
+            return TRUE;
         }
-        *plen = p->en_max; /* the longest name, as the caller reuses one buffer for all */
+        *plen = p->en_max; /* no buffer: the size of the longest name */
         return TRUE;
     default:
         return capi_fail(NTE_BAD_TYPE);

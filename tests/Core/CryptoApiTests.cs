@@ -88,8 +88,13 @@ namespace EvmeDex.Tests.Core
             var container = NewKey(out request);
             var certificate = Issue(request.DerEncoding);
 
-            var listed = Config.DefaultCertificateEnrollment.GetKeyContainersList(Config.DefaultCsp, false)
-                .Single(c => c.ShortName == container.ShortName);
+            // A longer name listed right after a shorter one must not overflow the name buffer.
+            var longer = new KeyContainerDescriptor(Config.DefaultCsp, KeysetType.CurrentUser, container.ShortName + "-2");
+            Config.DefaultCertificateEnrollment.GenerateRequest(EnrollTests.PortalClient("petrov@kontur.services.example").BuildRawEnrollmentData(), longer);
+
+            var all = Config.DefaultCertificateEnrollment.GetKeyContainersList(Config.DefaultCsp, false);
+            Assert.Contains(all, c => c.ShortName == longer.ShortName);
+            var listed = all.Single(c => c.ShortName == container.ShortName);
             Assert.Equal(@"\\.\REGISTRY\" + container.ShortName, listed.Fqcn);
             Assert.Null(Config.DefaultCertificateEnrollment.ExtractCertificate(listed));
             var other = PkiFactory.CreateCertificate(TestPki.NewCertificate(TestPki.NewGostKeyPair(), "CN=Other").GetEncoded());

@@ -53,12 +53,14 @@ namespace EvmeDex.PInvoke.CryptoApi
                 // updated by each call through ref.
                 using (var dataBuffer = new UnmanagedBuffer(dataBufferSize))
                 {
+                    int allocatedSize = dataBufferSize;
                     bool isFirst = true;
                     while (true)
                     {
                         // CRYPT_FIRST restarts the enumeration, so it is set only on the first
                         // loop pass.
                         containerNameGetFlags = enumFlags | (isFirst ? CRYPT_FIRST : 0);
+                        dataBufferSize = allocatedSize;
                         if (!Api.CryptGetProvParam(context.Handle, PP_ENUM_CONTAINERS, dataBuffer, ref dataBufferSize, containerNameGetFlags))
                         {
                             var lastError = Marshal.GetLastWin32Error();
