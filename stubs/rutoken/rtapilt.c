@@ -52,8 +52,8 @@
 #define MAX_TRIES 10
 #define MAX_PATH 260
 
-/* Layouts as Api.cs marshals them: ByValTStr of 260 UTF-16 chars + 4-byte bool; packed 8 bytes. */
-typedef struct { uint16_t szReaderName[MAX_PATH]; int32_t bTokenPresent; } RTL_READER_INFO;
+/* Layouts as Api.cs marshals them: ByValTStr of 260 UTF-16 chars + one-byte CK_BBOOL; packed 8 bytes. */
+typedef struct { uint16_t szReaderName[MAX_PATH]; uint8_t bTokenPresent; } RTL_READER_INFO;
 #pragma pack(push, 1)
 typedef struct { uint16_t wName; uint32_t isPrivate; uint16_t wSize; } RTL_ENTRY_INFO; /* RTL_DIR_INFO, RTL_FILE_INFO */
 #pragma pack(pop)

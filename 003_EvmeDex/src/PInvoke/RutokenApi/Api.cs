@@ -211,10 +211,10 @@ namespace EvmeDex.PInvoke.RutokenApi {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
             public string szReaderName;
             /// <summary>
-            /// The native field is a one-byte CK_BBOOL, but a plain bool marshals as a four-byte
-            /// Win32 BOOL by default, so this field's size and anything after it depend on that
-            /// mismatch.
+            /// The native field is a one-byte CK_BBOOL, while a plain bool marshals as a four-byte
+            /// Win32 BOOL by default, so it is marshalled explicitly as a single byte.
             /// </summary>
+            [MarshalAs(UnmanagedType.U1)]
             public bool bTokenPresent;
         }
 
