@@ -33,8 +33,10 @@ namespace EvmeDex.PInvoke.RutokenApi {
         [UsedImplicitly] public static void EnsureApiAccessibility() {
             // The result is cached for the life of the process, so the driver is probed at most
             // once, and a driver installed later is not noticed until restart.
-            if (IsApiAccessible_ != null)
+            if (IsApiAccessible_ == true)
                 return;
+            if (IsApiAccessible_ == false)
+                throw new RutokeApiIsNotAccessibleException(new DllNotFoundException());
 
             try {
                 TokenHandle token;
@@ -50,8 +52,8 @@ namespace EvmeDex.PInvoke.RutokenApi {
                     token.Dispose();
             } catch (DllNotFoundException e) {
                 IsApiAccessible_ = false;
-                // The false result is cached before throwing, so later calls return without
-                // throwing again; only this first call raises the exception.
+                // The false result is cached before throwing, so later calls throw again
+                // without probing the driver.
                 throw new RutokeApiIsNotAccessibleException(e);
             }
         }
