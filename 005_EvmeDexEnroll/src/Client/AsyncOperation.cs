@@ -573,7 +573,10 @@ namespace EvmeDex.Enroll.Client
             IntermediateResult = intermediateResult;
             // This goes to the same handler as completion, but synchronously. The handler tells
             // progress from completion by checking IsCompleted.
-            operationCompletedCallback_.Send();
+            var callback = operationCompletedCallback_;
+            if (callback != null) {
+                callback.Send();
+            }
         }
 
         #region Implementation
