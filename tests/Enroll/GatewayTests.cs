@@ -194,8 +194,12 @@ namespace EvmeDex.Tests.Enroll
         {
             var token = NewToken();
             var container = NewContainer();
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
             var form = Enroll(token, container, 365);
 
+            // The gateway calls are logged without the secret phrase.
+            Assert.DoesNotContain(log.GetEvents(), e => e.RenderedMessage.Contains("кодовое слово"));
             Assert.Equal(form.CaResponse.Certificate.DerEncoding, Config.DefaultCertificateEnrollment.ExtractCertificate(container).DerEncoding);
             Assert.True(CertificateChain.Build(form.CaResponse.Certificate, true).IsEndEntityCertificateValid);
             var enrollment = new EnrollmentController(factory_, token);

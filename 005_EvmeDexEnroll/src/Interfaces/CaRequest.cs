@@ -36,11 +36,11 @@ namespace EvmeDex.Enroll.Interfaces {
     /// <returns>Строка, описывающая объект.</returns>
     public override string ToString() {
       // Byte arrays are shown only by their length, for example "byte[512]", so the request body
-      // is not written into logs. SecretPhrase is written out as is.
+      // is not written into logs. SecretPhrase is masked.
       return string.Format("{{FormId = '{0}', RequestReason = '{1}', CertificateRequest = {2}, CertificateToRenew = {3}, SecretPhrase = '{4}'}}",
         FormId, RequestReason, CertificateRequest == null ? "null" : string.Format("byte[{0}]", CertificateRequest.Length),
         CertificateToRenew == null ? "null" : string.Format("byte[{0}]", CertificateToRenew.Length),
-        SecretPhrase);
+        SecretPhrase == null ? "null" : "***");
     }
 
   }
