@@ -157,7 +157,7 @@ namespace EvmeDex.Asn1
 		    // Null content gives a ContentInfo without content, so a detached signature stays
 		    // detached.
 		    DerOctetString cont = Content != null ? new DerOctetString(Content) : null;
-            var cis = new Org.BouncyCastle.Asn1.Cms.ContentInfo(KnownCmsContentTypes.Data.Raw, cont);
+            var cis = new Org.BouncyCastle.Asn1.Cms.ContentInfo(this.Signature.Raw.EncapContentInfo.ContentType, cont);
             Org.BouncyCastle.Asn1.Cms.SignedData signedData = this.Signature.Raw;
 		    // Only the first signer is rebuilt; the constructors ensure there is exactly one.
 		    Org.BouncyCastle.Asn1.Cms.SignerInfo rawSignerInfo = InjectTimeStamp(Org.BouncyCastle.Asn1.Cms.SignerInfo.GetInstance(signedData.SignerInfos[0]));
