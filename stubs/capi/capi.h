@@ -3,8 +3,8 @@
  * cryptographic provider (CryptoPro CSP): shared conventions of libcapi.so.
  *
  * libcapi.so is not Microsoft's or CryptoPro's code.  It exports, under the same entry point
- * names, the functions that 003_EvmeDex/src/PInvoke/CryptoApi/Api.cs and its handle classes
- * declare; Mono reaches it through the dllmap in 003_EvmeDex/EvmeDex.dll.config.  The GOST
+ * names, the functions that EvmeDex/src/PInvoke/CryptoApi/Api.cs and its handle classes
+ * declare; Mono reaches it through the dllmap in EvmeDex/EvmeDex.dll.config.  The GOST
  * work (GOST R 34.10-2001 keys and signatures, GOST R 34.11-94 hashes) is done by libgcrypt.
  *
  *   csp.c    the provider side: contexts, key containers, keys, hashes, signatures,

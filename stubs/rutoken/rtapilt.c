@@ -2,7 +2,7 @@
  * rtapilt.c - STAND-IN for the Rutoken device and its driver library rtAPIlt.dll.
  *
  * This is not the vendor driver and talks to no hardware.  It exports the functions that
- * 003_EvmeDex/src/PInvoke/RutokenApi/Api.cs and Handles.cs declare, under the same entry
+ * EvmeDex/src/PInvoke/RutokenApi/Api.cs and Handles.cs declare, under the same entry
  * point names, and keeps readers and tokens as folders:
  *
  *   $RUTOKEN_STUB_DIR (default ~/.rutoken-stub)
