@@ -73,8 +73,7 @@ namespace EvmeDex.Ui.Wizardry {
 
 			public HeaderPanel(WizardPage owner)
 				: base(owner) {
-				// Matches HEADER_AREA_HEIGHT: 48 glyph plus 8 padding above and below.
-				this.Height = 64;
+				this.Height = HEADER_AREA_HEIGHT;
 				this.Dock = DockStyle.Top;
 
 				var llAboutProgram = new PaddedLinkLabel(this, "О программе", new Padding(4)) {

@@ -175,7 +175,7 @@ namespace EvmeDex.PInvoke.CryptoApi
             if (!Api.CryptGetProvParam(Handle, 1 /*PP_ENUMALGS*/, UnmanagedBuffer.Zero, ref enumAlgsSize, 1 /*CRYPT_FIRST*/)) {
                 int errorCode = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
                 // No algorithms at all gives an empty array rather than an error.
-                if (errorCode == 259 /*ERROR_NO_MORE_ITEMS*/) {
+                if (errorCode == Api.ERROR_NO_MORE_ITEMS) {
                     return result.ToArray();
                 }
                 throw new CryptoApiException(errorCode,
@@ -189,7 +189,7 @@ namespace EvmeDex.PInvoke.CryptoApi
                     // enumeration; after that 0 moves to the next entry.
                     if (!Api.CryptGetProvParam(Handle, 1 /*PP_ENUMALGS*/, enumAlgsBuf, ref enumAlgsSize, flag ? 1 : 0)) {
                         int errorCode = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
-                        if (errorCode == 259 /*ERROR_NO_MORE_ITEMS*/) {
+                        if (errorCode == Api.ERROR_NO_MORE_ITEMS) {
                             break;
                         }
                         throw new CryptoApiException(errorCode, "Не удалось перечислить поддерживаемые алгоритмы.");

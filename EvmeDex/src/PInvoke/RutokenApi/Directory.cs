@@ -19,7 +19,7 @@ namespace EvmeDex.PInvoke.RutokenApi
             DirHandle dirHandle;
             int hr = Api.rtlOpenDir(out dirHandle, dirName, parentDir.Handle);
             // Token status for a missing directory, reported as FileNotFoundException.
-            if (hr == unchecked((int) 0x81116A82))
+            if (hr == FileNotFoundException.ThisErrorCode)
             {
                 throw new FileNotFoundException("Не удалось открыть директорию на руТокене.");
             }
@@ -43,11 +43,11 @@ namespace EvmeDex.PInvoke.RutokenApi
             // Non-private directory creation. The existing-directory and access-denied statuses
             // are mapped to their own exceptions.
             int hr = Api.rtlCreateDir(out dirHandle, parentDir.Handle, dirName, false);
-            if (hr == unchecked((int) 0x81116A89))
+            if (hr == FileAlreadyExistsException.ThisErrorCode)
             {
                 throw new FileAlreadyExistsException("Не удалось создать директорию на руТокене.");
             }
-            if (hr == unchecked((int) 0x81116982))
+            if (hr == AccessDeniedException.ThisErrorCode)
             {
                 throw new AccessDeniedException("Не удалось создать директорию на руТокене.");
             }
@@ -128,7 +128,7 @@ namespace EvmeDex.PInvoke.RutokenApi
             }
 
             int hr = Api.rtlDeleteDir(Handle);
-            if (hr == unchecked((int) 0x81116982))
+            if (hr == AccessDeniedException.ThisErrorCode)
             {
                 throw new AccessDeniedException("Не удалось удалить директорию на руТокене.");
             }

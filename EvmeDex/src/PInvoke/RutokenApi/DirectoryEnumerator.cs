@@ -47,7 +47,7 @@ namespace EvmeDex.PInvoke.RutokenApi
                 int hr = Api.rtlGetNextDir(Handle, out dirInfo);
                 // This status marks the end of the list and stops the enumeration without an
                 // error.
-                if (hr == unchecked((int) 0x80070103))
+                if (hr == Api.ERROR_NO_MORE_ITEMS)
                 {
                     break;
                 }

@@ -54,7 +54,7 @@ namespace EvmeDex.PInvoke.RutokenApi
                 var hr = Api.rtlGetNextFile(Handle, out fileInfo);
                 // This code marks the normal end of the list, not an error; an empty directory
                 // yields nothing.
-                if (hr == unchecked((int)0x80070103))
+                if (hr == Api.ERROR_NO_MORE_ITEMS)
                     break;
                 if (hr != 0)
                     throw new RutokenApiException(hr, "Не удалось перечислить файлы руТокена.");

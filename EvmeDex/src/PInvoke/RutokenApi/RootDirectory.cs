@@ -51,8 +51,7 @@ namespace EvmeDex.PInvoke.RutokenApi
 
             DirHandle dirHandle;
             // The single-argument constructor passes product id 0 to reach the default directory.
-            // The constant 61444 is passed through to the API unchanged.
-            var hr = Api.rtlOpenRootDir(out dirHandle, token.Handle, 61444, productId);
+            var hr = Api.rtlOpenRootDir(out dirHandle, token.Handle, Api.RTAPILT_VENDOR_ID__TELNOVIK, productId);
             // Access denial gets its own type so that callers can log in and retry; every other
             // non-zero code keeps the raw HRESULT in RutokenApiException.
             if (hr == AccessDeniedException.ThisErrorCode)

@@ -106,7 +106,7 @@ namespace EvmeDex.PInvoke.RutokenApi {
                 var hr = Api.rtlGetTokenLabel(Handle, UnmanagedBuffer.Zero, ref dwLabelSize);
                 // This code is also accepted, as the API's way of reporting the required length in
                 // the size-query call; any other non-zero result is an error.
-                if (hr != 0 && hr != unchecked((int)0x8007007A))
+                if (hr != 0 && hr != Api.E_INSUFFICIENT_BUFFER)
                     throw new RutokenApiException(hr, "Не удалось определить размер буфера для получ" +
                         "ения метки руТокена.");
 

@@ -67,7 +67,7 @@ namespace EvmeDex.PInvoke.RutokenApi {
                 var hr = Api.rtlGetNextReader(Handle, out readerInfo);
                 // This code ends the list normally; with no readers the sequence is empty and
                 // nothing is thrown.
-                if (hr == unchecked((int)0x80070103))
+                if (hr == Api.ERROR_NO_MORE_ITEMS)
                     break;
                 if (hr != 0)
                     throw new RutokenApiException(hr, "Не удалось перечислить считыватели руТокенов.");
