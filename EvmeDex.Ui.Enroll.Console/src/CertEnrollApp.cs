@@ -61,8 +61,8 @@ namespace EvmeDex.Ui.Enroll.Console
                 var certReqMode = GetCertReqMode(defaultCertReqMode);
                 var settingsEditor = new SettingsEditor(
                     helpProvider,
-                    (ISettingsProvider<WebProxySettings>) EvmeDexConfigManager.Instance,
-                    (ISettingsProvider<CertReqModeSettings>) EvmeDexConfigManager.Instance,
+                    EvmeDexConfigManager.Instance,
+                    EvmeDexConfigManager.Instance,
                     defaultCertReqMode);
                 MainImpl(certReqMode, helpProvider, settingsEditor, args);
             }
@@ -219,7 +219,7 @@ namespace EvmeDex.Ui.Enroll.Console
             MessageId = "url", Justification = "Это слово взято из спецификации HTTP.")]
         static IGatewayProxyFactory GetGatewayProxyFactory()
         {
-            var webProxyManager = new WebProxyManager((ISettingsProvider<WebProxySettings>) EvmeDexConfigManager.Instance,
+            var webProxyManager = new WebProxyManager(EvmeDexConfigManager.Instance,
                 (currentSettings, error) =>
                 {
                     var form = new HandleProxyRelatedErrorForm(currentSettings, error,

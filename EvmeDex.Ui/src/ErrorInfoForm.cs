@@ -51,7 +51,7 @@ namespace EvmeDex.Ui
 			messageBuilder.AppendLine();
 			messageBuilder.AppendLine(PkiEnvironment.GetEnvironmentInfo());
 			// Details hold the full exception text followed by a blank line and environment info.
-			tbxDetails_.Text = messageBuilder.ToString().NormalizeNewLineCharacters().ToString();
+			tbxDetails_.Text = messageBuilder.ToString().NormalizeNewLineCharacters();
 
 			btnHelp_.Visible = helpProvider != null;
 			btnHelp_.Click += 

@@ -63,7 +63,7 @@ namespace EvmeDex.Ui
 				dummyOwner_ = new Form();
 				dummyOwner_.CreateControl();
 			}
-			Help.ShowHelp(owner ?? (Control)dummyOwner_, chmFilename_, command, param);
+			Help.ShowHelp(owner ?? dummyOwner_, chmFilename_, command, param);
 		}
 	}
 }

@@ -36,9 +36,9 @@ namespace EvmeDex.Ui.Enroll.V3
 				Parent = PageBodyPanel,
 				Padding = new Padding(10),
 			};
-			((TableLayoutPanel)tlp).RowStyles.Add(new RowStyle(SizeType.AutoSize));
-			((TableLayoutPanel)tlp).RowStyles.Add(new RowStyle(SizeType.Percent, 100));
-			((TableLayoutPanel)tlp).RowStyles.Add(new RowStyle(SizeType.AutoSize));
+			tlp.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+			tlp.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+			tlp.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
 			new PaddedLabel(
 				tlp,

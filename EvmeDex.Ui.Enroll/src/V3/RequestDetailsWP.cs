@@ -39,7 +39,7 @@ namespace EvmeDex.Ui.Enroll.V3
 				Margin = new Padding(0, 8, 0, 0),
 				Visible = requestForm.FormState == RequestFormState.New
 			};
-			((TableLayoutPanel)pc).Controls.Add(pnlSecretPhrase_, 0, 2);
+			pc.Controls.Add(pnlSecretPhrase_, 0, 2);
 		}
 
 		public string SecretPhrase

@@ -67,9 +67,9 @@ namespace EvmeDex.Ui.Wizardry {
 			private const int HEADER_GLYPH_SIZE = 48;
 
 			/// <summary>
-			/// Works out to 8, the gap kept around the glyph at the right edge of the header.
+			/// The gap kept around the glyph at the right edge of the header.
 			/// </summary>
-			private readonly int headerPadding_ = (int)Math.Floor(8D);
+			private readonly int headerPadding_ = 8;
 
 			public HeaderPanel(WizardPage owner)
 				: base(owner) {

@@ -73,7 +73,7 @@ namespace EvmeDex.Asn1
             {
                 // Разбор ASN.1 значения.
                 Oid o = Oid.GetInstance(oid.Current);
-                X509Extension e = (X509Extension)ext.Current;
+                X509Extension e = ext.Current;
 
                 // В зависимости от OID выбираем конструктор расширения.
                 Type t;

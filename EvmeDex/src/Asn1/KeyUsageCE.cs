@@ -37,7 +37,7 @@ namespace EvmeDex.Asn1
             try
             {
                 // The bit string becomes an int mask with the library's KeyUsage bit values.
-                usage_ = ((DerBitString)Org.BouncyCastle.Asn1.X509.KeyUsage.GetInstance(bcExtension)).IntValue;
+                usage_ = Org.BouncyCastle.Asn1.X509.KeyUsage.GetInstance(bcExtension).IntValue;
             }
             catch (Exception ex)
             {

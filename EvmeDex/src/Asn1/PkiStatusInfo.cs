@@ -34,7 +34,7 @@ namespace EvmeDex.Asn1
                 // Each status string goes on its own line, so the text always ends with a line
                 // break; an empty list gives an empty string.
                 for (var i = 0; Raw.StatusString != null && i < Raw.StatusString.Count; ++i)
-                    sb.AppendLine(((DerStringBase)Raw.StatusString[i]).GetString());
+                    sb.AppendLine(Raw.StatusString[i].GetString());
                 return sb.ToString();
             }
         }

@@ -49,7 +49,7 @@ namespace EvmeDex.Asn1
             for (int i = 0; i < EncodedValues.Count; ++i)
             {
                 sb.Append("[" + (i + 1).ToString() + "] Значение: ");
-                sb.Append(Hex.Encode(EncodedValues[i], (byte)4));
+                sb.Append(Hex.Encode(EncodedValues[i], 4));
                 sb.Append(Environment.NewLine);
             }
 

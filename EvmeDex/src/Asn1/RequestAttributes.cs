@@ -130,7 +130,7 @@ namespace EvmeDex.Asn1
 		System.Collections.Generic.IEnumerator<KeyValuePair<Oid, RequestAttribute>>
 			System.Collections.Generic.IEnumerable<KeyValuePair<Oid, RequestAttribute>>.GetEnumerator()
 		{
-			return this.attrs_.GetEnumerator() as System.Collections.Generic.IEnumerator<KeyValuePair<Oid, RequestAttribute>>;
+			return this.attrs_.GetEnumerator();
 		}
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace EvmeDex.Asn1
 		System.Collections.IEnumerator
 			System.Collections.IEnumerable.GetEnumerator()
 		{
-			return this.attrs_.GetEnumerator() as System.Collections.IEnumerator;
+			return this.attrs_.GetEnumerator();
 		}
 	}
 }

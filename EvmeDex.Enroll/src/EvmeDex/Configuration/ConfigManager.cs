@@ -59,7 +59,7 @@ namespace EvmeDex.Configuration
         protected TConfigSection GetConfigSection()
         {
             // A missing section is created in memory. It is written to disk only on the next save.
-            var configSection = (config_.GetSection(projectName_) as ConfigurationSection) ?? CreateConfigSection();
+            var configSection = config_.GetSection(projectName_) ?? CreateConfigSection();
             return (TConfigSection)configSection;
         }
 

@@ -49,7 +49,7 @@ namespace EvmeDex.PInvoke.CryptoApi
 
             // The upper 16 bits of CryptGenKey flags carry the key length, e.g. 512 << 16 =
             // 0x02000000, combined with the trait flags.
-            int flags = keyTraits.GetCryptoApiFlags() | ((int) keyContainer.Csp.PreferredPublicKeyLength << 16);
+            int flags = keyTraits.GetCryptoApiFlags() | (keyContainer.Csp.PreferredPublicKeyLength << 16);
             // The key spec value is passed as Algid, so the provider picks the default algorithm
             // for that spec.
             if (!Api.CryptGenKey( /*hProv:*/ keyContainer.Handle, /*Algid:*/ (int) KeySpec_,

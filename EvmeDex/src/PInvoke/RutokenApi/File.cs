@@ -157,7 +157,7 @@ namespace EvmeDex.PInvoke.RutokenApi {
             // current file length; for example, a 300-byte file allocates a 300-byte buffer and
             // returns 300 bytes.
             var fileSize = GetInfo().Size;
-            using (var buffer = new UnmanagedBuffer((int)fileSize)) {
+            using (var buffer = new UnmanagedBuffer(fileSize)) {
                 // Reading starts at offset 0 and asks for the full length, so a partial read is
                 // never requested here.
                 var hr = Api.rtlReadFile(Handle, 0, fileSize, buffer, fileSize);

@@ -22,7 +22,7 @@ namespace EvmeDex.PInvoke.RutokenApi
         /// <see cref="LowLevelException.HResult"/> содержит код ошибки, возвращенной API руТокена.
         /// </exception>
         public RootDirectory([NotNull] Token token)
-            : this(token, (ushort)0) {}
+            : this(token, 0) {}
 
         /// <summary>
         /// Получает хэндл корневого каталога продукта с заданным идентификатором.
