@@ -24,8 +24,7 @@ namespace EvmeDex.Com
             return InvokeComMethodImpl("CreateRequestForm", () =>
                                        {
                                            CertificateRequest request = PkiFactory.CreateCertificateRequest(requestBase64Encoded);
-                                           string base64Encoding = PkiFormGenerator.CreateForm(request);
-                                           return base64Encoding;
+                                           return PkiFormGenerator.CreateForm(request);
                                        });
         }
 
@@ -40,8 +39,7 @@ namespace EvmeDex.Com
             return InvokeComMethodImpl("CreateCertificateForm", () =>
                                        {
                                            Certificate certificate = PkiFactory.CreateCertificate(certificateBase64Encoded);
-                                           string base64Encoding = PkiFormGenerator.CreateForm(certificate);
-                                           return base64Encoding;
+                                           return PkiFormGenerator.CreateForm(certificate);
                                        });
         }
     }

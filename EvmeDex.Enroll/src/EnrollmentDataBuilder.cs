@@ -100,8 +100,7 @@ namespace EvmeDex.Enroll
 		{
 			CertificateRequestData enrollmentData = BuildCertificateRequestData();
 			// Проверка корректности пакета атрибутов запроса и финализация компонентов данных.
-			RawEnrollmentData rawEnrollmentData = EnrollmentDataConversions.AssembleRawEnrollmentData(enrollmentData);
-			return rawEnrollmentData;
+			return EnrollmentDataConversions.AssembleRawEnrollmentData(enrollmentData);
 		}
 	}
 }

@@ -111,8 +111,7 @@ namespace EvmeDex.Enroll
                         xslt.Transform(inputXmlReader, xsltArgs, buffer);
                     }
 
-                    string result = Encoding.UTF8.GetString(buffer.ToArray());
-                    return result;
+                    return Encoding.UTF8.GetString(buffer.ToArray());
                 }
             }
         }

@@ -231,9 +231,7 @@ namespace EvmeDex.Ui.Enroll.Console
                 });
 
             var settingsProvider = new GatewayProxySettingsProvider(webProxyManager);
-            var result = new GatewayProxyFactory(settingsProvider);
-
-            return result;
+            return new GatewayProxyFactory(settingsProvider);
         }
 
         /// <summary>

@@ -89,9 +89,7 @@ namespace EvmeDex.Enroll.Server
 
 			try
 			{
-				var result = methodImpl();
-
-				return result;
+				return methodImpl();
 			}
 			catch (Exception e)
 			{

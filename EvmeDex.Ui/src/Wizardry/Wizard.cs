@@ -445,8 +445,7 @@ private static IWizardButton CreateWizardButton(Control parent, string text,
 {
 	if (useLinkStyle)
 	{
-		var button = new WizardLinkButton(parent, text, tabIndex, blinkHelpButtonOnStart);
-		return button;
+		return new WizardLinkButton(parent, text, tabIndex, blinkHelpButtonOnStart);
 	}
 
 	return new WizardButton(parent, text, tabIndex);

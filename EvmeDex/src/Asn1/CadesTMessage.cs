@@ -191,10 +191,9 @@ namespace EvmeDex.Asn1
 			var unauthAttrsNew = new DerSet(unathAttrsVector);
 		    // Signed attributes and the signature value are copied unchanged, so the new signer
 		    // keeps the same signature.
-		    var signerInfo = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
+		    return new Org.BouncyCastle.Asn1.Cms.SignerInfo(
 		        si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
                 si.DigestEncryptionAlgorithm, si.EncryptedDigest, unauthAttrsNew);
-		    return signerInfo;
 		}
 	}
 }
