@@ -161,8 +161,8 @@ namespace EvmeDex.Enroll
             var storeLocation = useLocalMachineStore ? CertificateStore.Location.LocalMachine : CertificateStore.Location.CurrentUser;
             // The root goes into the Root store and the intermediates into the CA store, both at
             // the same location.
-            using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Root, storeLocation, CertificateStore.AccessMode.ReadWrite)) {
-                caStore.AddCertificate(rootCaCertificate);
+            using (var rootStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Root, storeLocation, CertificateStore.AccessMode.ReadWrite)) {
+                rootStore.AddCertificate(rootCaCertificate);
             }
 
             using (var caStore = CertificateStore.OpenSystemStore(CertificateStore.KnownNames.Ca, storeLocation, CertificateStore.AccessMode.ReadWrite)) {

@@ -65,13 +65,13 @@ namespace EvmeDex.Enroll {
           alternativeNames.Rfc822Name = new Rfc822GN(altName.Second);
         } else {
           var oid = new Oid(altName.First.Value);
-          Type ext;
-          if (!GeneralName.KnownOtherNames.TryGetValue(oid, out ext))
+          Type otherNameType;
+          if (!GeneralName.KnownOtherNames.TryGetValue(oid, out otherNameType))
             throw new ArgumentException(string.Format("Неизвестный тип Альтернативного Имени: {0}.", oid));
 
           // Every known other-name type must have a constructor taking one string, otherwise
           // Invoke fails.
-          var ctor = ext.GetConstructor(new[] { typeof(String) });
+          var ctor = otherNameType.GetConstructor(new[] { typeof(String) });
           var otherName = (OtherNameGN)ctor.Invoke(new object[] { altName.Second });
           alternativeNames.AddOtherName(otherName);
 

@@ -83,9 +83,9 @@ namespace EvmeDex.Enroll
     {
       // The subject traits are recovered from the EKUs in the request, and they are reported back
       // in text form when they are invalid.
-      EtpSubjectTraits ekus = EtpSubjectTraitsExtractor.Extract(enrollmentData.CertificateUsage.Ekus);
-      if (!SubjectTraitsReq.Satisfied(ekus))
-        pr.AddPolicyViolation(this, SubjectTraitsReq, ExtendedKeyUsageCE.OID, EtpSubjectTraitsTranscripter.Transcript(ekus));
+      EtpSubjectTraits subjectTraits = EtpSubjectTraitsExtractor.Extract(enrollmentData.CertificateUsage.Ekus);
+      if (!SubjectTraitsReq.Satisfied(subjectTraits))
+        pr.AddPolicyViolation(this, SubjectTraitsReq, ExtendedKeyUsageCE.OID, EtpSubjectTraitsTranscripter.Transcript(subjectTraits));
     }
   }
 }

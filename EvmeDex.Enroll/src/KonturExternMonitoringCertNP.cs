@@ -19,10 +19,10 @@ namespace EvmeDex.Enroll
         {
             // The identifier is read from CommonName, and any violation is reported against
             // CommonName.
-            string keClientId = dn[KnownDnAttributes.CommonName];
+            string monitoringUserId = dn[KnownDnAttributes.CommonName];
                 
-            if (!MonitoringUserIdFormatReq.Satisfied(keClientId))
-                pr.AddPolicyViolation(this, MonitoringUserIdFormatReq, KnownDnAttributes.CommonName, keClientId);
+            if (!MonitoringUserIdFormatReq.Satisfied(monitoringUserId))
+                pr.AddPolicyViolation(this, MonitoringUserIdFormatReq, KnownDnAttributes.CommonName, monitoringUserId);
         }
     }
 }

@@ -29,31 +29,31 @@ namespace EvmeDex.Enroll
                     country);
             }
 
-            MaxStringLengthNPR tmp;
-            Asn1StringTypeNPR tmp2;
+            MaxStringLengthNPR maxLengthReq;
+            Asn1StringTypeNPR stringTypeReq;
 
             // Attributes with no entry in a table are not checked against that table. Each
             // attribute can give one length violation and one string-type violation.
             foreach (KeyValuePair<Oid, string> item in dn.Attributes)
             {
-                MaxLengthPolicyReqs.TryGetValue(item.Key, out tmp);
+                MaxLengthPolicyReqs.TryGetValue(item.Key, out maxLengthReq);
 
-                if (tmp != null && !tmp.Satisfied(item.Value))
+                if (maxLengthReq != null && !maxLengthReq.Satisfied(item.Value))
                 {
                     pr.AddPolicyViolation(
                         this,
-                        tmp,
+                        maxLengthReq,
                         item.Key,
                         item.Value);
                 }
 
-                StringTypePolicyReqs.TryGetValue(item.Key, out tmp2);
+                StringTypePolicyReqs.TryGetValue(item.Key, out stringTypeReq);
 
-                if (tmp2 != null && !tmp2.Satisfied(item.Value))
+                if (stringTypeReq != null && !stringTypeReq.Satisfied(item.Value))
                 {
                     pr.AddPolicyViolation(
                         this,
-                        tmp2,
+                        stringTypeReq,
                         item.Key,
                         item.Value);
                 }

@@ -13,14 +13,14 @@ namespace EvmeDex.Asn1
             base(bcName)
         {
             // The wrapped name must be an IA5String, otherwise GetInstance throws.
-            uri_ = DerIA5String.GetInstance(bcName.Name);
+            ia5String_ = DerIA5String.GetInstance(bcName.Name);
         }
 
         public override string ToString()
         {
-            return uri_.GetString();
+            return ia5String_.GetString();
         }
 
-        private readonly DerIA5String uri_;
+        private readonly DerIA5String ia5String_;
     }
 }

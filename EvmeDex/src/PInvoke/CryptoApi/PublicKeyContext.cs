@@ -43,15 +43,14 @@ namespace EvmeDex.PInvoke.CryptoApi
                 cryptBitBlob.cUnusedBits = publicKey.Value.UnusedBits;
                 certPublicKeyInfo.PublicKey = cryptBitBlob;
 
-                // The key is imported under the provider's exchange-key algorithm id, even though
-                // the variable name says signature.
-                int signatureAlgorithmId = cryptoProvider.Csp.ExchangePublicKeyAlgorithmId;
+                // The key is imported under the provider's exchange-key algorithm id.
+                int exchangePublicKeyAlgorithmId = cryptoProvider.Csp.ExchangePublicKeyAlgorithmId;
                 CryptKeyHandle publicKeyHandle;
                 if (!Api.CryptImportPublicKeyInfoEx(
                         cryptoProvider.Handle,
                         Api.X509_ASN_ENCODING | Api.PKCS_7_ASN_ENCODING,
                         ref certPublicKeyInfo,
-                        signatureAlgorithmId,
+                        exchangePublicKeyAlgorithmId,
                         0,
                         IntPtr.Zero,
                         out publicKeyHandle))

@@ -69,16 +69,16 @@ namespace EvmeDex.PInvoke.RutokenApi {
                 RutokenApiProbe.EnsureApiAccessibility();
 
                 // Узнаем, сколько памяти необходимо аллоцировать
-                var dwLabelSize = 0;
+                var dwIdSize = 0;
                 // The first call passes an empty buffer only to learn the required size through
                 // the ref parameter; the second call fills a buffer of exactly that size.
-                var hr = Api.rtlGetTokenID(Handle, UnmanagedBuffer.Zero, ref dwLabelSize);
+                var hr = Api.rtlGetTokenID(Handle, UnmanagedBuffer.Zero, ref dwIdSize);
                 if (hr != 0)
                     throw new RutokenApiException(hr, "Не удалось определить размер буфера для получ" +
                         "ения идентификатора руТокена.");
 
-                using (var idBuffer = new UnmanagedBuffer(dwLabelSize)) {
-                    hr = Api.rtlGetTokenID(Handle, idBuffer, ref dwLabelSize);
+                using (var idBuffer = new UnmanagedBuffer(dwIdSize)) {
+                    hr = Api.rtlGetTokenID(Handle, idBuffer, ref dwIdSize);
                     if (hr != 0)
                         throw new RutokenApiException(hr, "Не удалось получить идентификатор руТокена.");
 
