@@ -68,8 +68,8 @@ namespace EvmeDex.Ui.Enroll
             // The usage keys must exist in Config.PredefinedCertUsages, or the indexer throws
             // while the wizard is being built.
             wpReneweeSelection_ = new ReneweeSelectionWP("Мастер поможет вам создать запрос на сертификат для работы\r\nв системе Декларант-Онлайн.");
-            var keTpClientUsage = Config.PredefinedCertUsages["ke-client"];
-            var tbClientUsage = Config.PredefinedCertUsages["pdu-client"];
+            var keClientUsage = Config.PredefinedCertUsages["ke-client"];
+            var tpClientUsage = Config.PredefinedCertUsages["pdu-client"];
             var allClientUsage = Config.PredefinedCertUsages["ke-pdu-client"];
 
             // The first entry is pre-checked by CertUsageSelectionWP, so the recommended usage is
@@ -77,9 +77,9 @@ namespace EvmeDex.Ui.Enroll
             wpCertUsageSelection_ = new CertUsageSelectionWP(
                 new[]
                 {
-                    new KeyValuePair<CertificateUsage, string>(keTpClientUsage, string.Format("{0} (рекомендуется)", keTpClientUsage.Name)),
+                    new KeyValuePair<CertificateUsage, string>(keClientUsage, string.Format("{0} (рекомендуется)", keClientUsage.Name)),
                     new KeyValuePair<CertificateUsage, string>(allClientUsage, allClientUsage.Name),
-                    new KeyValuePair<CertificateUsage, string>(tbClientUsage, tbClientUsage.Name)
+                    new KeyValuePair<CertificateUsage, string>(tpClientUsage, tpClientUsage.Name)
                 });
 
             // The empty middle text leaves the second file unmentioned, since the secret phrase is

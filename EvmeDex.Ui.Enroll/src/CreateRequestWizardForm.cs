@@ -67,11 +67,11 @@ namespace EvmeDex.Ui.Enroll
 			Icon = ImageResources.EvmeDexIcon;
 
 			// When the version is hidden, the title gets no suffix at all.
-			String formTitle = hideVersionNumber ?
+			String versionSuffix = hideVersionNumber ?
 				String.Empty :
 				String.Format(", v{0}", EvmeDexVersionInfo.Version);
 
-			Text = String.Format("Мастер создания запроса на сертификат{0}", formTitle);
+			Text = String.Format("Мастер создания запроса на сертификат{0}", versionSuffix);
 
 			dn_ = DistinguishedName.Blank;
 
@@ -901,11 +901,11 @@ namespace EvmeDex.Ui.Enroll
 		{
 			KeyContainerDescriptor keyCont = new KeyContainerDescriptor((Csp) cmbxCsps.SelectedValue, tbxContainerName.Text, cbxUseLocalMachineStore.Checked);
 
-			CertificateRequest certificate = Config.DefaultCertificateEnrollment.GenerateRequest(GetEnrollmentData(), keyCont);
+			CertificateRequest request = Config.DefaultCertificateEnrollment.GenerateRequest(GetEnrollmentData(), keyCont);
 
-			File.WriteAllText(reqFilename_, certificate.Base64Encoding);
+			File.WriteAllText(reqFilename_, request.Base64Encoding);
 
-			File.WriteAllText(reqFilename_ + ".html", PkiFormGenerator.CreateForm(certificate, tbxSecretPhrase.Text));
+			File.WriteAllText(reqFilename_ + ".html", PkiFormGenerator.CreateForm(request, tbxSecretPhrase.Text));
 		}
 
 		private RawEnrollmentData GetEnrollmentData()

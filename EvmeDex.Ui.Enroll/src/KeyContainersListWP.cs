@@ -22,9 +22,9 @@ namespace EvmeDex.Ui.Enroll
 
 			new PaddedLabel(tlp, "Вставьте ключевой носитель (Рутокен, дискету) и нажмите «Обновить».\r\nОтметьте в списке нужные сертификаты и нажмите «Установить».\r\nЕсли рядом с нужным сертификатом написано «Нет сертификата», нажмите «Загрузить сертификаты».\r\nПри наличии нескольких ключевых носителей выполните нужные действия с каждым из них.", new Padding(0, 0, 0, 8));
 
-			var wiz = new KeyContainersList { Parent = tlp };
-			wiz.BeforeRefresh += (sender, args) => SetTitle("Подождите, идет поиск сертификатов для установки...");
-			wiz.AfterRefresh += (sender, args) => SetTitle(defaultTitle_);
+			var keyContainersList = new KeyContainersList { Parent = tlp };
+			keyContainersList.BeforeRefresh += (sender, args) => SetTitle("Подождите, идет поиск сертификатов для установки...");
+			keyContainersList.AfterRefresh += (sender, args) => SetTitle(defaultTitle_);
 
 			ResumeLayout(false);
 		}

@@ -419,10 +419,10 @@ namespace EvmeDex.Ui.Enroll.V3
             op.SetIntermediateResult(new Progress("Установка сертификата...", null));
             // The container is found only for requests posted from this page instance. Otherwise
             // the install falls back to the overload that takes no container descriptor.
-            var prevCsde = postedCaRequests_.FindKeyContainer(fc.RequestForm.FormId);
-            if (prevCsde != null)
+            var keyContainer = postedCaRequests_.FindKeyContainer(fc.RequestForm.FormId);
+            if (keyContainer != null)
             {
-                Config.DefaultCertificateEnrollment.InstallCertificate(fc.CaResponse.Certificate, prevCsde);
+                Config.DefaultCertificateEnrollment.InstallCertificate(fc.CaResponse.Certificate, keyContainer);
             }
             else
             {

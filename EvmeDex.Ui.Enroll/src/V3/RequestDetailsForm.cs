@@ -23,7 +23,7 @@ namespace EvmeDex.Ui.Enroll.V3
 
 			SuspendLayout();
 
-			var tlpMain = new FlowLayoutPanel
+			var flpMain = new FlowLayoutPanel
 			{
 				Parent = this,
 				AutoSize = true,
@@ -33,18 +33,18 @@ namespace EvmeDex.Ui.Enroll.V3
 			};
 
 			// Dock.Fill (StretchedTableLayoutPanel) inside a FlowLayoutPanel gets no width under Mono.
-			var pnlRequestDetails = new RequestFormDetailsPanel(requestForm) { Parent = tlpMain, Dock = DockStyle.None };
+			var pnlRequestDetails = new RequestFormDetailsPanel(requestForm) { Parent = flpMain, Dock = DockStyle.None };
 
 			this.pnlSecretPhrase_ = new SecretPhrasePanel
 			{
-				Parent = tlpMain,
+				Parent = flpMain,
 				Margin = new Padding(0, 8, 0, 0),
 				Visible = requestForm.FormState == RequestFormState.New,
 			};
 
-			var tlpButtons = new FlowLayoutPanel
+			var flpButtons = new FlowLayoutPanel
 			{
-				Parent = tlpMain,
+				Parent = flpMain,
 				AutoSize = true,
 				Margin = new Padding(0, 8, 0, 0),
 				Anchor = AnchorStyles.Right | AnchorStyles.Bottom,
@@ -53,7 +53,7 @@ namespace EvmeDex.Ui.Enroll.V3
 			{
 				var btnSave = new Button
 				{
-					Parent = tlpButtons,
+					Parent = flpButtons,
 					AutoSize = true,
 					Margin = new Padding(0, 0, 4, 0),
 					DialogResult = DialogResult.OK,
@@ -65,7 +65,7 @@ namespace EvmeDex.Ui.Enroll.V3
 
 				var btnCancel = new Button
 				{
-					Parent = tlpButtons,
+					Parent = flpButtons,
 					AutoSize = true,
 					Margin = Padding.Empty,
 					DialogResult = DialogResult.Cancel,

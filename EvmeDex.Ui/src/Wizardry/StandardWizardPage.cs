@@ -119,7 +119,7 @@ namespace EvmeDex.Ui.Wizardry {
 				// icon
 				var imgHeaderIcon = default(Image);
 				var fntBody = this.Font;
-				var fntGlyph = this.Font;
+				var fntTitle = this.Font;
 				var hideHeaderDescription = false;
 				// Falls back to the control font and a visible description until the page has a
 				// wizard.
@@ -127,7 +127,7 @@ namespace EvmeDex.Ui.Wizardry {
 					var wd = Owner.Owner;
 					imgHeaderIcon = wd.HeaderImage;
 					fntBody = wd.HeaderFont;
-					fntGlyph = wd.HeaderTitleFont;
+					fntTitle = wd.HeaderTitleFont;
 					hideHeaderDescription = wd.HideHeaderDescription;
 				}
 
@@ -157,10 +157,10 @@ namespace EvmeDex.Ui.Wizardry {
 
 				// title is drawn as high as it can go until it collides with the glyph area of
 				// the header
-				var titleHeight = hideHeaderDescription ? rcClient.Height - 16 : (int)Math.Ceiling(e.Graphics.MeasureString(txtTitle, fntGlyph, 0, fmtBody).Height);
+				var titleHeight = hideHeaderDescription ? rcClient.Height - 16 : (int)Math.Ceiling(e.Graphics.MeasureString(txtTitle, fntTitle, 0, fmtBody).Height);
 				var rcTitle = new Rectangle(HEADER_TEXT_PADDING, HEADER_TEXT_PADDING, rcGlyph.Left - HEADER_TEXT_PADDING, titleHeight);
 
-				e.Graphics.DrawString(txtTitle, fntGlyph, SystemBrushes.WindowText, rcTitle, fmtBody);
+				e.Graphics.DrawString(txtTitle, fntTitle, SystemBrushes.WindowText, rcTitle, fmtBody);
 
 				// description is drawn last in the remaining space
 				if (!hideHeaderDescription) {

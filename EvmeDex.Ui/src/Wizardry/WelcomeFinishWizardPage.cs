@@ -84,14 +84,14 @@ namespace EvmeDex.Ui.Wizardry {
 				var textWidth = this.Width - welcomeMargin;
 				// The title is measured at the wrapping width so the description starts right
 				// under however many lines it takes.
-				var descHeight = (int)Math.Ceiling(e.Graphics.MeasureString(txtTitle, fntTitle, textWidth, textFormat_).Height);
-				var rcTitle = new Rectangle(HEADER_TEXT_PADDING, HEADER_TEXT_PADDING, textWidth, descHeight);
+				var titleHeight = (int)Math.Ceiling(e.Graphics.MeasureString(txtTitle, fntTitle, textWidth, textFormat_).Height);
+				var rcTitle = new Rectangle(HEADER_TEXT_PADDING, HEADER_TEXT_PADDING, textWidth, titleHeight);
 
 				e.Graphics.DrawString(txtTitle, fntTitle, SystemBrushes.WindowText, rcTitle, textFormat_);
 
 				var rcDescription = Rectangle.Empty;
 				rcDescription.Location = rcTitle.Location;
-				rcDescription.Y += descHeight + HEADER_TEXT_PADDING;
+				rcDescription.Y += titleHeight + HEADER_TEXT_PADDING;
 				rcDescription.Size = new Size(textWidth, this.Height - rcDescription.Y);
 
 				e.Graphics.DrawString(txtDescription, fntBody, SystemBrushes.WindowText, rcDescription, textFormat_);

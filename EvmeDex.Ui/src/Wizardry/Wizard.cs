@@ -129,24 +129,22 @@ private class FooterPanel : Panel
 		// Макет: двухколоночная таблица
 		var mainPanel = new Panel { Parent = this, Dock = DockStyle.Fill };
 
-		// leftPanel is docked right and holds the navigation buttons. rightPanel is docked left
-		// and holds Help and Settings.
-		var leftPanel = new Panel { Parent = this, AutoSize = true, Dock = DockStyle.Right };
-		var rightPanel = new Panel { Parent = this, AutoSize = true, Dock = DockStyle.Left };
+		var rightPanel = new Panel { Parent = this, AutoSize = true, Dock = DockStyle.Right };
+		var leftPanel = new Panel { Parent = this, AutoSize = true, Dock = DockStyle.Left };
 
 		// Right-to-left flow puts the first button added at the far right. Cancel, Next and Back
 		// are added in that order, so they appear as Back, Next, Cancel, and tabbing goes Next
 		// (1), Cancel (2), Back (3).
 		NavigationPanel = new FlowLayoutPanel
 		{
-			Parent = leftPanel,
+			Parent = rightPanel,
 			AutoSize = true,
 			AutoSizeMode = AutoSizeMode.GrowAndShrink,
 			FlowDirection = FlowDirection.RightToLeft,
 		};
 		HelpPanel = new FlowLayoutPanel
 		{
-			Parent = rightPanel,
+			Parent = leftPanel,
 			AutoSize = true,
 			AutoSizeMode = AutoSizeMode.GrowAndShrink,
 			FlowDirection = FlowDirection.LeftToRight,
