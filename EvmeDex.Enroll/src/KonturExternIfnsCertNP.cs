@@ -26,5 +26,18 @@ namespace EvmeDex.Enroll
             if (!CnFormatReq.Satisfied(cn))
                 pr.AddPolicyViolation(this, CnFormatReq, KnownDnAttributes.CommonName, cn);
         }
+
+        public override void Verify(AlternativeNames altNames, NamePolicyResult pr)
+        {
+            if (!AltNamePresenceReq.Satisfied(altNames))
+                pr.AddPolicyViolation(this, AltNamePresenceReq, KonturExternIfnsIdOGN.OID, null);
+            else
+            {
+                string ifnsId = ((KonturExternIfnsIdOGN)altNames.FindOtherName(KonturExternIfnsIdOGN.OID)).Name;
+
+                if (!AltNameFormatReq.Satisfied(ifnsId))
+                    pr.AddPolicyViolation(this, AltNameFormatReq, KonturExternIfnsIdOGN.OID, ifnsId);
+            }
+        }
     }
 }

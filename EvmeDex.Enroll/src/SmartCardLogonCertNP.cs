@@ -20,10 +20,6 @@ namespace EvmeDex.Enroll
         }
     }
 
-    /// <summary>
-    /// This class adds no Verify override, so the two requirements declared here are not applied by
-    /// code in this class.
-    /// </summary>
     internal sealed class SmartCardLogonCertNP : NamePolicy
     {
         public static readonly Oid OID = new Oid("1.2.643.3.7.2.1.1.2.4");
@@ -37,5 +33,18 @@ namespace EvmeDex.Enroll
         public SmartCardLogonCertNP()
             : base(OID)
         { }
+
+        public override void Verify(AlternativeNames altNames, NamePolicyResult pr)
+        {
+            if (!UpnAltNamePresenceReq.Satisfied(altNames))
+                pr.AddPolicyViolation(this, UpnAltNamePresenceReq, PrincipalNameOGN.OID, null);
+            else
+            {
+                string upn = ((PrincipalNameOGN)altNames.FindOtherName(PrincipalNameOGN.OID)).Name;
+
+                if (!UpnFormatReq.Satisfied(upn))
+                    pr.AddPolicyViolation(this, UpnFormatReq, PrincipalNameOGN.OID, upn);
+            }
+        }
     }
 }

@@ -59,6 +59,13 @@ namespace EvmeDex.Tests.Core
             Assert.Equal(new[] { KnownDnAttributes.Organization }, diff.EqualDnAttributes);
             Assert.Equal(new[] { KnownDnAttributes.CommonName, KnownDnAttributes.Inn }, diff.NonMatchedDnAttributes);
             Assert.True(DistinguishedName.Compare(dn, new DistinguishedNameBuilder(dn).ToDistinguishedName()).IsEmpty);
+
+            var keys = TestPki.NewGostKeyPair();
+            const string twoUnits = "CN=Иванов Иван,OU=Бухгалтерия,OU=Касса,O=ООО Ромашка,C=RU";
+            var twoUnitsDn = PkiFactory.CreateCertificate(TestPki.NewCertificate(keys, twoUnits).GetEncoded()).Subject.Dn;
+            Assert.True(DistinguishedName.Compare(twoUnitsDn, PkiFactory.CreateCertificate(TestPki.NewCertificate(keys, twoUnits).GetEncoded()).Subject.Dn).IsEmpty);
+            var otherUnitDn = PkiFactory.CreateCertificate(TestPki.NewCertificate(keys, twoUnits.Replace("Касса", "Склад")).GetEncoded()).Subject.Dn;
+            Assert.Equal(new[] { KnownDnAttributes.OrganizationalUnit }, DistinguishedName.Compare(twoUnitsDn, otherUnitDn).NonMatchedDnAttributes);
         }
 
         [Fact]

@@ -72,6 +72,31 @@ namespace EvmeDex.Tests.Enroll
         }
 
         [Fact]
+        public void AlternativeNamePoliciesReportAMissingOrMalformedId()
+        {
+            var ifns = PortalClient(null);
+            ifns.CertificateUsageTemplateId = "ke-ifns";
+            ifns.SubjectName.CommonName = "IFNS_6658";
+            ifns.SubjectName.Organization = "ИФНС России по Ленинскому району г. Екатеринбурга";
+            var missing = GlobalNamePolicyResolver.Instance.ResolveAndVerify(ifns.BuildRawEnrollmentData());
+            Assert.Contains(KonturExternIfnsIdOGN.OID.ToString(true), missing.ErrorMessage);
+            ifns.KonturExternIfnsId = "66";
+            Assert.Contains("'XXXX'", GlobalNamePolicyResolver.Instance.ResolveAndVerify(ifns.BuildRawEnrollmentData()).ErrorMessage);
+            ifns.KonturExternIfnsId = "6658";
+            var good = GlobalNamePolicyResolver.Instance.ResolveAndVerify(ifns.BuildRawEnrollmentData());
+            Assert.True(good.Succeeded, good.ErrorMessage);
+
+            var smartCardLogon = GlobalNamePolicyResolver.Instance.Resolve(new[] { KnownEkus.SmartCardLogon });
+            Assert.False(smartCardLogon.Verify(new AlternativeNames()).Succeeded);
+            var upn = new AlternativeNames();
+            upn.AddOtherName(new PrincipalNameOGN("Иванов"));
+            Assert.False(smartCardLogon.Verify(upn).Succeeded);
+            upn = new AlternativeNames();
+            upn.AddOtherName(new PrincipalNameOGN("ivanov@example.ru"));
+            Assert.True(smartCardLogon.Verify(upn).Succeeded);
+        }
+
+        [Fact]
         public void PrintableFormsShowTheDataAndTheSecretPhrase()
         {
             var keys = TestPki.NewGostKeyPair();

@@ -225,8 +225,8 @@ namespace EvmeDex.Asn1
 
 
         /// <summary>
-        /// Compares by the first value of each OID on both sides. IsEmpty is true only when every
-        /// OID on either side has an equal first value on the other.
+        /// Compares each value with the value in the same place among the other side's values of its
+        /// OID. IsEmpty is true only when every value on either side has an equal one there.
         /// </summary>
         public class Diff
         {
@@ -236,21 +236,25 @@ namespace EvmeDex.Asn1
 
             public Diff(DistinguishedName lhs, DistinguishedName rhs)
             {
+                var seenAttrIds = new List<Oid>();
                 foreach (var lhsAttr in lhs.Attributes)
                 {
-                    // A missing OID on the other side gives null, which never equals a value, so
-                    // it counts as non-matching.
-                    if (!lhsAttr.Value.Equals(rhs[lhsAttr.Key]))
+                    // A missing OID (or fewer values of it) on the other side gives null, which never
+                    // equals a value, so it counts as non-matching.
+                    seenAttrIds.Add(lhsAttr.Key);
+                    if (!lhsAttr.Value.Equals(rhs.ValueAt(lhsAttr.Key, seenAttrIds.FindAll(lhsAttr.Key.Equals).Count - 1)))
                         AddNonMatchedAttrId(lhsAttr.Key);
                     else
                         equalAttrIds_.Add(lhsAttr.Key);
                 }
 
-                // Second pass catches OIDs present only in rhs; equal ones were already recorded
-                // from lhs.
+                // Second pass catches OIDs (or extra values of them) present only in rhs; equal ones
+                // were already recorded from lhs.
+                seenAttrIds.Clear();
                 foreach (var rhsAttr in rhs.Attributes)
                 {
-                    if (!rhsAttr.Value.Equals(lhs[rhsAttr.Key]))
+                    seenAttrIds.Add(rhsAttr.Key);
+                    if (!rhsAttr.Value.Equals(lhs.ValueAt(rhsAttr.Key, seenAttrIds.FindAll(rhsAttr.Key.Equals).Count - 1)))
                         AddNonMatchedAttrId(rhsAttr.Key);
                 }
             }
@@ -265,6 +269,15 @@ namespace EvmeDex.Asn1
             public bool IsEmpty => nonMatchedAttrIds_.Count == 0;
             public ReadOnlyCollection<Oid> EqualDnAttributes => equalAttrIds_.AsReadOnly();
             public ReadOnlyCollection<Oid> NonMatchedDnAttributes => nonMatchedAttrIds_.AsReadOnly();
+        }
+
+        /// <summary>
+        /// The value in the given place (from 0) among the values of the oid; null when there are fewer.
+        /// </summary>
+        string ValueAt(Oid oid, int place)
+        {
+            var values = dnAttrs_.FindAll(new DnAttrOidMatch(oid).Matches);
+            return place < values.Count ? values[place].Value : null;
         }
 
         /// <summary>
